@@ -130,10 +130,10 @@ namespace GameTelemetering.DeviceHelpers
         #region SendMessageTHread
         void SendMessageTHread()
         {
-            // Watchdog loop that runs for the life of the helper. It wakes once a second, so an
+            // Watchdog loop that runs until CloseUSB. It wakes once a second, so an
             // auto-stop fires between two and about three seconds after the last state change, not
             // exactly at two.
-            while (bl_CureenrState == false)
+            while (bl_IsStopThread == false)
             {
                 //主动发送停止震动指令
                 if (CureentState.Contains("open") == true)
@@ -301,7 +301,6 @@ namespace GameTelemetering.DeviceHelpers
                 foreach (var hidItem in _connect.hidDevices)
                 {
                     _logger.Info($"_connect._hidDeviceMain.OpenDevice(DeviceMode.Overlapped, DeviceMode.Overlapped, ShareMode.ShareRead | ShareMode.ShareWrite)");
-                    if (hidDevice != null) hidDevice.CloseDevice();
                     hidItem.OpenDevice();
 
                     //只有一条指令是则是为老协议
@@ -334,6 +333,7 @@ namespace GameTelemetering.DeviceHelpers
                                 hidItem.MonitorDeviceEvents = true;
                                 hidItem.Inserted += _hidDeviceMain_Inserted;
                                 hidItem.Removed += _hidDeviceMain_Removed;
+                                bl_Two = false;
                                 Thread.Sleep(500);
                                 // HidLibrary delivers one report per ReadReport call. The callback
                                 // starts the next read itself, which keeps the loop going.
@@ -703,6 +703,7 @@ namespace GameTelemetering.DeviceHelpers
                         hidDeviceRead.Inserted -= _hidDeviceMain_InsertedRead;
                         hidDeviceRead.Removed -= _hidDeviceMain_RemovedRead;
                         hidDeviceRead.MonitorDeviceEvents = false;
+                        hidDeviceRead.CloseDevice();
                     }
                     catch
                     {

@@ -108,6 +108,7 @@ namespace GameTelemetering.DeviceHelpers
                             hidDevice = item;
                             _connect.AddEvent = true;
                             CurrentConnectDevice.EVAType = "M-DVF";
+                            new System.Threading.Thread(SendMessageTHread) { IsBackground = true }.Start();
                         }
                         catch (Exception)
                         {
