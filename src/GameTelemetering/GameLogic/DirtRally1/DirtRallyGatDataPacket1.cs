@@ -6,10 +6,7 @@ using System.Text;
 using System.Threading;
 using CyneMexTool;
 using GameTelemetering.DeviceHelpers;
-using GameTelemetering.GameFactory;
 using GameTelemetering.GameLogic.ACC;
-using GameTelemetering.GameLogic.RF2;
-using GameTelemetering.GameLogic.R3E;
 using GameTelemetering.ShareMedelInterface;
 using NLog;
 using Newtonsoft.Json;
@@ -259,9 +256,9 @@ namespace GameTelemetering.GameLogic.DirtRally1
                 player.SuspensionVelocity = new TireData<double>
                 {
                     RearLeft = GetFloatByBytes(commonMsgBuff, startIndex: 84),
-                    RearRight = GetFloatByBytes(commonMsgBuff, startIndex: 86),
-                    FrontLeft = GetFloatByBytes(commonMsgBuff, startIndex: 90),
-                    FrontRight = GetFloatByBytes(commonMsgBuff, startIndex: 94)
+                    RearRight = GetFloatByBytes(commonMsgBuff, startIndex: 88),
+                    FrontLeft = GetFloatByBytes(commonMsgBuff, startIndex: 92),
+                    FrontRight = GetFloatByBytes(commonMsgBuff, startIndex: 96)
                 };
 
                 var wheelSpeed = new TireData<float>
@@ -335,13 +332,13 @@ namespace GameTelemetering.GameLogic.DirtRally1
                 var InPits = GetFloatByBytes(commonMsgBuff, startIndex: 188);
                 sharedMedel.InPits = int.Parse(InPits.ToString());
 
-                var TrackSector = GetFloatByBytes(commonMsgBuff, startIndex: 190);
+                var TrackSector = GetFloatByBytes(commonMsgBuff, startIndex: 192);
                 sharedMedel.TrackSector = int.Parse(TrackSector.ToString());
                 {
                     var SectorTimesBestSelf = new Sectors<float>
                     {
-                        Sector1 = GetFloatByBytes(commonMsgBuff, startIndex: 192),
-                        Sector2 = GetFloatByBytes(commonMsgBuff, startIndex: 196),
+                        Sector1 = GetFloatByBytes(commonMsgBuff, startIndex: 196),
+                        Sector2 = GetFloatByBytes(commonMsgBuff, startIndex: 200),
                     };
                     sharedMedel.SectorTimesBestSelf = SectorTimesBestSelf;
                     {
@@ -349,19 +346,19 @@ namespace GameTelemetering.GameLogic.DirtRally1
                         {
                             RearLeft = new BrakeTemp()
                             {
-                                CurrentTemp = GetFloatByBytes(commonMsgBuff, startIndex: 200)
+                                CurrentTemp = GetFloatByBytes(commonMsgBuff, startIndex: 204)
                             },
                             RearRight = new BrakeTemp()
                             {
-                                CurrentTemp = GetFloatByBytes(commonMsgBuff, startIndex: 204)
+                                CurrentTemp = GetFloatByBytes(commonMsgBuff, startIndex: 208)
                             },
                             FrontLeft = new BrakeTemp()
                             {
-                                CurrentTemp = GetFloatByBytes(commonMsgBuff, startIndex: 208)
+                                CurrentTemp = GetFloatByBytes(commonMsgBuff, startIndex: 212)
                             },
                             FrontRight = new BrakeTemp()
                             {
-                                CurrentTemp = GetFloatByBytes(commonMsgBuff, startIndex: 212)
+                                CurrentTemp = GetFloatByBytes(commonMsgBuff, startIndex: 216)
                             },
                         };
                         sharedMedel.BrakeTemp = sharedTire;
@@ -369,17 +366,17 @@ namespace GameTelemetering.GameLogic.DirtRally1
 
                             var pressSetting = new TireData<float>
                             {
-                                RearLeft = GetFloatByBytes(commonMsgBuff, startIndex: 216),
-                                RearRight = GetFloatByBytes(commonMsgBuff, startIndex: 220),
-                                FrontLeft = GetFloatByBytes(commonMsgBuff, startIndex: 224),
-                                FrontRight = GetFloatByBytes(commonMsgBuff, startIndex: 228),
+                                RearLeft = GetFloatByBytes(commonMsgBuff, startIndex: 220),
+                                RearRight = GetFloatByBytes(commonMsgBuff, startIndex: 224),
+                                FrontLeft = GetFloatByBytes(commonMsgBuff, startIndex: 228),
+                                FrontRight = GetFloatByBytes(commonMsgBuff, startIndex: 232),
                             };
                             sharedMedel.TirePressure = pressSetting;
                             {
                                 var driver2 = new DriverData
                                 {
                                     // 总圈数
-                                    CompletedLaps = int.Parse(GetFloatByBytes(commonMsgBuff, startIndex: 232).ToString())
+                                    CompletedLaps = int.Parse(GetFloatByBytes(commonMsgBuff, startIndex: 236).ToString())
                                 };
                                 var drivers = new DriverData[] { driver2 };
                                 sharedMedel.DriverData = drivers;
@@ -387,13 +384,13 @@ namespace GameTelemetering.GameLogic.DirtRally1
 
                                     var lap = new RaceDuration<int>()
                                     {
-                                        Race1 = int.Parse(GetFloatByBytes(commonMsgBuff, startIndex: 236).ToString())
+                                        Race1 = int.Parse(GetFloatByBytes(commonMsgBuff, startIndex: 240).ToString())
                                     };
                                     sharedMedel.RaceSessionLaps = lap;
                                     {
                                         var sharedSectors = new Sectors<float>()
                                         {
-                                            Sector1 = GetFloatByBytes(commonMsgBuff, startIndex: 244)
+                                            Sector1 = GetFloatByBytes(commonMsgBuff, startIndex: 248)
                                         };
                                         drivers[0].SectorTimePreviousSelf = sharedSectors;
                                     }
@@ -458,7 +455,7 @@ namespace GameTelemetering.GameLogic.DirtRally1
                                 RearRightTemp.Left = sharedMedel.TireTemp.RearRight.CurrentTemp.Left;
                                 RearRightTemp.Center = sharedMedel.TireTemp.RearRight.CurrentTemp.Center;
                                 RearRightTemp.Right = sharedMedel.TireTemp.RearRight.CurrentTemp.Right;
-                                pluginDateModel.LeftBackTyre = RearRightTemp;
+                                pluginDateModel.RightBackTyre = RearRightTemp;
                             }
                         }
                     }
@@ -468,8 +465,8 @@ namespace GameTelemetering.GameLogic.DirtRally1
                 pluginDateModel.TC1 = sharedMedel.GearDashboard.ToString();
                 pluginDateModel.TC2 = sharedMedel.Gear.ToString();
                 pluginDateModel.ABS = sharedMedel.AidSettings.Abs.ToString();
-                pluginDateModel.TireWearRightFont = sharedMedel.TireWear.FrontLeft.ToString();
-                pluginDateModel.TireWearRightBack = sharedMedel.TireWear.FrontRight.ToString();
+                pluginDateModel.TireWearLeftFont = sharedMedel.TireWear.FrontLeft.ToString();
+                pluginDateModel.TireWearRightFont = sharedMedel.TireWear.FrontRight.ToString();
                 pluginDateModel.TireWearLeftBack = sharedMedel.TireWear.RearLeft.ToString();
                 pluginDateModel.TireWearRightBack = sharedMedel.TireWear.RearRight.ToString();
                 pluginDateModel.LastLapTime = sharedMedel.LapTimePreviousSelf.ToString();

@@ -338,7 +338,7 @@ namespace GameTelemetering.GameLogic.DirtRally2
                 // packet is dropped, plugin update included.
                 if (commonMsgBuff.Length > 160) {
                     try {
-                        vehicleInfo.SlotId = int.Parse(
+                        _sharedMedel.VehicleInfo.SlotId = int.Parse(
                         GetFloatByBytes(commonMsgBuff, 156).ToString());
 
                     } catch (Exception) { }
@@ -369,7 +369,7 @@ namespace GameTelemetering.GameLogic.DirtRally2
                     _sharedMedel.InPits = int.Parse(
                        GetFloatByBytes(commonMsgBuff, 188).ToString(), new CultureInfo("en-US"));
                     _sharedMedel.TrackSector = int.Parse(
-                      GetFloatByBytes(commonMsgBuff, 190).ToString(), new CultureInfo("en-US"));
+                      GetFloatByBytes(commonMsgBuff, 192).ToString(), new CultureInfo("en-US"));
                     _sharedMedel.CurrentSector = int.Parse(
                       GetFloatByBytes(commonMsgBuff, 192).ToString(), new CultureInfo("en-US"));
                     _sharedMedel.SectorTimesBestSelf = new Sectors<float>
@@ -507,9 +507,9 @@ namespace GameTelemetering.GameLogic.DirtRally2
                 pluginDateModel.ABS = _sharedMedel.AidSettings.Abs.ToString(new CultureInfo("en-US"));
 
 
-                pluginDateModel.TireWearRightFont = _sharedMedel.TireWear.FrontLeft
+                pluginDateModel.TireWearLeftFont = _sharedMedel.TireWear.FrontLeft
                     .ToString(new CultureInfo("en-US"));
-                pluginDateModel.TireWearRightBack = _sharedMedel.TireWear.FrontRight
+                pluginDateModel.TireWearRightFont = _sharedMedel.TireWear.FrontRight
                    .ToString(new CultureInfo("en-US"));
                 pluginDateModel.TireWearLeftBack = _sharedMedel.TireWear.RearLeft
                    .ToString(new CultureInfo("en-US"));
@@ -517,10 +517,10 @@ namespace GameTelemetering.GameLogic.DirtRally2
                    .ToString(new CultureInfo("en-US"));
 
 
-                // The value is treated as milliseconds and shown as mm:ss:fff, so 83457 becomes
-                // "01:23:457". Hours are dropped, so 3,723,000 ms shows as "02:03:000".
+                // The value is in seconds and shown as mm:ss:fff, so 83.457 becomes
+                // "01:23:457". Hours are dropped, so 3723 s shows as "02:03:000".
                 if (_sharedMedel.LapTimePreviousSelf > 0) {
-                    var lastLapTime = TimeSpanFromMilliseconds(_sharedMedel.LapTimePreviousSelf);
+                    var lastLapTime = TimeSpanFromMilliseconds(_sharedMedel.LapTimePreviousSelf * 1000);
                     pluginDateModel.LastLapTime = lastLapTime.Minutes.ToString().PadLeft(2, '0') + ":" + lastLapTime.Seconds.ToString().PadLeft(2, '0') + ":" + lastLapTime.Milliseconds.ToString().PadLeft(3, '0');
                 } else {
                     pluginDateModel.LastLapTime = "00:00:000";

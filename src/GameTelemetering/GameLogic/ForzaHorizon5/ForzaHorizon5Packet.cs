@@ -121,7 +121,7 @@ namespace GameTelemetering.GameLogic.ForzaHorizon5
                     _helper.SendDataByType("lock", true);
 
                 }
-                else if (GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.CarSpeed < 20 || Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireRps.RearLeft) > ForzaHorizon5Look && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireRps.FrontRight) > ForzaHorizon5Look && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireRps.RearLeft) > ForzaHorizon5Look && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireRps.RearRight) > ForzaHorizon5Look)
+                else if (GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.CarSpeed < 20 || Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireRps.FrontLeft) > ForzaHorizon5Look && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireRps.FrontRight) > ForzaHorizon5Look && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireRps.RearLeft) > ForzaHorizon5Look && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireRps.RearRight) > ForzaHorizon5Look)
                 {
                     // Reached when speed is below 20 km/h or the listed wheels are all above the
                     // threshold. When neither branch matches, nothing is sent and the device keeps
@@ -142,7 +142,7 @@ namespace GameTelemetering.GameLogic.ForzaHorizon5
                     _helper.SendDataByType("WheelSlip", true);
 
                 }
-                else if (GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.CarSpeed < 5 || Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireGrip.RearLeft) < ForzaHorizon5WheelSlip && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireGrip.FrontRight) < ForzaHorizon5WheelSlip && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireGrip.RearLeft) < ForzaHorizon5WheelSlip && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireGrip.RearRight) < ForzaHorizon5WheelSlip)
+                else if (GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.CarSpeed < 5 || Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireGrip.FrontLeft) < ForzaHorizon5WheelSlip && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireGrip.FrontRight) < ForzaHorizon5WheelSlip && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireGrip.RearLeft) < ForzaHorizon5WheelSlip && Math.Abs(GameTelemetering.ShareMedelInterface.ShareMedelData.SharedMedel.TireGrip.RearRight) < ForzaHorizon5WheelSlip)
                 {
                     // When neither slip branch matches, nothing is sent and the device keeps its
                     // last slip state.
@@ -305,24 +305,24 @@ namespace GameTelemetering.GameLogic.ForzaHorizon5
                 shareMedelData.WheelOnRumbleStripRear = wheelOnRumbleStripRear;
                 var wheelInPuddleDepthRear = new TireData<float>
                 {
-                    FrontLeft = float.Parse(reader.ReadInt32().ToString()),
+                    FrontLeft = reader.ReadSingle(),
 
-                    FrontRight = float.Parse(reader.ReadInt32().ToString()),
+                    FrontRight = reader.ReadSingle(),
 
-                    RearLeft = float.Parse(reader.ReadInt32().ToString()),
+                    RearLeft = reader.ReadSingle(),
 
-                    RearRight = float.Parse(reader.ReadInt32().ToString())
+                    RearRight = reader.ReadSingle()
                 };
                 shareMedelData.WheelInPuddleDepthRear = wheelInPuddleDepthRear;
                 var surfaceRumble = new TireData<float>
                 {
-                    FrontLeft = float.Parse(reader.ReadInt32().ToString()),
+                    FrontLeft = reader.ReadSingle(),
 
-                    FrontRight = float.Parse(reader.ReadInt32().ToString()),
+                    FrontRight = reader.ReadSingle(),
 
-                    RearLeft = float.Parse(reader.ReadInt32().ToString()),
+                    RearLeft = reader.ReadSingle(),
 
-                    RearRight = float.Parse(reader.ReadInt32().ToString())
+                    RearRight = reader.ReadSingle()
                 };
                 shareMedelData.SurfaceRumble = surfaceRumble;
                 var tireGrip = new TireData<float>
@@ -451,7 +451,7 @@ namespace GameTelemetering.GameLogic.ForzaHorizon5
                 shareMedelData.Gear = gear;
 
                 _logger.Debug("当前挡位：" + gear);
-                shareMedelData.SteerInputRaw = reader.ReadByte();
+                shareMedelData.SteerInputRaw = reader.ReadSByte();
 
                 // Two trailing bytes are consumed and discarded.
                 reader.ReadByte();
@@ -518,8 +518,8 @@ namespace GameTelemetering.GameLogic.ForzaHorizon5
                 pluginDateModel.TC1 = shareMedelData.GearDashboard.ToString();
                 pluginDateModel.TC2 = shareMedelData.Gear.ToString();
                 pluginDateModel.ABS = shareMedelData.AidSettings.Abs.ToString();
-                pluginDateModel.TireWearRightFont = shareMedelData.TireWear.FrontLeft.ToString();
-                pluginDateModel.TireWearRightBack = shareMedelData.TireWear.FrontRight.ToString();
+                pluginDateModel.TireWearLeftFont = shareMedelData.TireWear.FrontLeft.ToString();
+                pluginDateModel.TireWearRightFont = shareMedelData.TireWear.FrontRight.ToString();
                 pluginDateModel.TireWearLeftBack = shareMedelData.TireWear.RearLeft.ToString();
                 pluginDateModel.TireWearRightBack = shareMedelData.TireWear.RearRight.ToString();
            

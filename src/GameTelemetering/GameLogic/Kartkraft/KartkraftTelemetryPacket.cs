@@ -1,4 +1,5 @@
 using CyneMexTool;
+using Google.FlatBuffers;
 using GameTelemetering.Config;
 using GameTelemetering.DeviceHelpers;
 using GameTelemetering.ShareMedelInterface;
@@ -119,7 +120,7 @@ namespace GameTelemetering.GameLogic.Kartkraft
                 }
                 // The release is only checked when lock was not raised on this pass. If neither
                 // condition holds, nothing is sent and the previous state stays.
-                if (!lockSent && (ShareMedelData.SharedMedel.CarSpeed < 20 || Math.Abs(ShareMedelData.SharedMedel.TireRps.RearLeft) > 10 || Math.Abs(ShareMedelData.SharedMedel.TireRps.FrontRight) > 10 || Math.Abs(ShareMedelData.SharedMedel.TireRps.RearLeft) > 10 || Math.Abs(ShareMedelData.SharedMedel.TireRps.RearRight) > 10))//车速小于20或者轮速不等于0关闭被动抱死
+                if (!lockSent && (ShareMedelData.SharedMedel.CarSpeed < 20 || Math.Abs(ShareMedelData.SharedMedel.TireRps.FrontLeft) > 10 || Math.Abs(ShareMedelData.SharedMedel.TireRps.FrontRight) > 10 || Math.Abs(ShareMedelData.SharedMedel.TireRps.RearLeft) > 10 || Math.Abs(ShareMedelData.SharedMedel.TireRps.RearRight) > 10))//车速小于20或者轮速不等于0关闭被动抱死
                 {
                     _helper.SendDataByType("lock", false);
                 }
@@ -135,7 +136,7 @@ namespace GameTelemetering.GameLogic.Kartkraft
                         continue;
                     }
                 }
-                if (ShareMedelData.SharedMedel.CarSpeed < 5 || ShareMedelData.SharedMedel.TireGrip.RearLeft < slipRaito || ShareMedelData.SharedMedel.TireGrip.FrontRight < slipRaito || ShareMedelData.SharedMedel.TireGrip.RearLeft < slipRaito || ShareMedelData.SharedMedel.TireGrip.RearRight < slipRaito)
+                if (ShareMedelData.SharedMedel.CarSpeed < 5 || ShareMedelData.SharedMedel.TireGrip.FrontLeft < slipRaito || ShareMedelData.SharedMedel.TireGrip.FrontRight < slipRaito || ShareMedelData.SharedMedel.TireGrip.RearLeft < slipRaito || ShareMedelData.SharedMedel.TireGrip.RearRight < slipRaito)
                 {
                     _helper.SendDataByType("WheelSlip", false);
                 }
@@ -220,8 +221,8 @@ namespace GameTelemetering.GameLogic.Kartkraft
                     // Parsing through text throws if the value does not fit the target type. The
                     // remaining Dash fields then keep their previous values.
                     shareMedelData.IncidentPoints = byte.Parse(frame.Dash.Value.Pos.ToString());
-                    shareMedelData.LapTimeBestSelf = short.Parse(frame.Dash.Value.BestLap.ToString());
-                    shareMedelData.CurrentLapValid = int.Parse(frame.Dash.Value.CurrentLap.ToString());
+                    shareMedelData.LapTimeBestSelf = frame.Dash.Value.BestLap;
+                    shareMedelData.CurrentLapValid = Convert.ToInt32(frame.Dash.Value.CurrentLap);
                     shareMedelData.LapTimePreviousSelf = frame.Dash.Value.LastLap;
                     shareMedelData.NumberOfLaps = frame.Dash.Value.LapCount;
 
@@ -256,7 +257,7 @@ namespace GameTelemetering.GameLogic.Kartkraft
             pluginDateModel.RPM = shareMedelData.EngineRps+"";
             // On .NET Framework, Encoding.Default is the machine's ANSI code page, so the decoded
             // name depends on system locale.
-            pluginDateModel.Surname = Encoding.Default.GetString(shareMedelData.PlayerName);
+            pluginDateModel.Surname = shareMedelData.PlayerName == null ? string.Empty : Encoding.Default.GetString(shareMedelData.PlayerName);
             pluginDateModel.LeftFontTirePressure = shareMedelData.TirePressure.FrontLeft+"";
             pluginDateModel.RightFontTirePressure = shareMedelData.TirePressure.FrontRight + "";
             pluginDateModel.LeftBackTirePressure = shareMedelData.TirePressure.RearLeft + "";
@@ -296,14 +297,14 @@ namespace GameTelemetering.GameLogic.Kartkraft
                 Right = shareMedelData.TireTemp.RearRight.CurrentTemp.Right
 
             };
-            pluginDateModel.LeftBackTyre = R_Right_temp;
+            pluginDateModel.RightBackTyre = R_Right_temp;
 
             pluginDateModel.EngineMode = shareMedelData.EngineMapSetting.ToString();
             pluginDateModel.TC1 = shareMedelData.GearDashboard.ToString();
             pluginDateModel.TC2 = shareMedelData.Gear.ToString();
             pluginDateModel.ABS = shareMedelData.AidSettings.Abs.ToString();
-            pluginDateModel.TireWearRightFont = shareMedelData.TireWear.FrontLeft.ToString();
-            pluginDateModel.TireWearRightBack = shareMedelData.TireWear.FrontRight.ToString();
+            pluginDateModel.TireWearLeftFont = shareMedelData.TireWear.FrontLeft.ToString();
+            pluginDateModel.TireWearRightFont = shareMedelData.TireWear.FrontRight.ToString();
             pluginDateModel.TireWearLeftBack = shareMedelData.TireWear.RearLeft.ToString();
             pluginDateModel.TireWearRightBack = shareMedelData.TireWear.RearRight.ToString();
             pluginDateModel.LastLapTime = shareMedelData.LapTimePreviousSelf.ToString();

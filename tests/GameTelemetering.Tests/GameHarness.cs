@@ -1,0 +1,80 @@
+using CyneMex.Models.ChannelData;
+using CyneMexTool;
+using GameTelemetering.DeviceHelpers;
+using GameTelemetering.ShareMedelInterface;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+
+namespace GameTelemetering.Tests
+{
+    /// <summary>
+    /// An old-protocol pedal whose channels 1 to 4 play lock, WheelSlip, ABS and TC, and the dashboard records a reader publishes.
+    /// </summary>
+    public class GameHarness : IDisposable
+    {
+        private static readonly Dictionary<string, string> CueNames = new Dictionary<string, string>
+        {
+            ["led1"] = "lock", ["ledz"] = "WheelSlip", ["ledy"] = "ABS", ["ledx"] = "TC",
+        };
+
+        protected readonly HidFolder hid = new HidFolder("3514 0003 pedal");
+        protected readonly USBConnectHelper helper;
+        protected readonly List<PluginDateModel> dashboard = new List<PluginDateModel>();
+
+        public GameHarness()
+        {
+            ShareMedelData.SharedMedel = default;
+            helper = PedalTests.NewPedal();
+            AllChannel.SetChannelDdata(1, 4);
+            AllChannel.SetChannelDdata(2, 3);
+            AllChannel.SetChannelDdata(3, 2);
+            AllChannel.SetChannelDdata(4, 1);
+            MSGActionDel.RegionMSG += Record;
+        }
+
+        private void Record(PluginDateModel model)
+        {
+            var copy = JsonConvert.DeserializeObject<PluginDateModel>(JsonConvert.SerializeObject(model));
+            lock (dashboard) dashboard.Add(copy);
+        }
+
+        /// <summary>The cues the pedal got so far, as "lock on", "ABS off", ...</summary>
+        protected string[] Cues() => hid.Output().Select(l => l.Substring(l.Length - 8))
+            .Select(c => CueNames[c.Substring(0, 4)] + (c.EndsWith("open") ? " on" : " off")).ToArray();
+
+        protected void WaitCues(params string[] cues) => HidFolder.WaitFor(() => Cues().SequenceEqual(cues));
+
+        protected PluginDateModel WaitDashboard(Func<PluginDateModel, bool> condition)
+        {
+            PluginDateModel found = null;
+            HidFolder.WaitFor(() => { lock (dashboard) return (found = dashboard.LastOrDefault(condition)) != null; });
+            return found;
+        }
+
+        protected static void Send(int port, byte[] datagram)
+        {
+            using (var client = new UdpClient())
+            {
+                client.Send(datagram, datagram.Length, "127.0.0.1", port);
+            }
+        }
+
+        /// <summary>A datagram of little-endian floats, zero but where given as (index, value).</summary>
+        protected static byte[] Floats(int count, params (int index, float value)[] values)
+        {
+            var floats = new float[count];
+            foreach (var (index, value) in values) floats[index] = value;
+            return floats.SelectMany(BitConverter.GetBytes).ToArray();
+        }
+
+        public virtual void Dispose()
+        {
+            MSGActionDel.RegionMSG -= Record;
+            helper.CloseUSB();
+            AllChannel.channel1 = AllChannel.channel2 = AllChannel.channel3 = AllChannel.channel4 = AllChannel.channel5 = new ChannelData();
+        }
+    }
+}
