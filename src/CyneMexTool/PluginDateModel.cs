@@ -20,6 +20,26 @@ namespace CyneMexTool
         public float LapTimeCurrentSelf;
         public string LastLapTime;
         public string CurrentLaptime;
+        public int LapNumber;
+        public int Number;
+        public int Ranking;
+        public double SessionTimeDuration;
+        public long CurrentCircleTimeComparison;
+        public string MaxRPM;
+        public float TCLevel;
+        public float ABSLevel;
+        public int PitLimiterOn;
+        public int PitState;
+        public float frontBrakeBias;
+        public string fuelMix;
+        public float fuelRemainingLaps;
+        public float FuelPerLap;
+        public int DRSAllow;
+        public int DRSOpen;
+        public float ersStoreEnergy;
+        public float ERSStoreEnergyPercent;
+        public float ersDeployedThisLap;
+        public int ersDeployMode;
 
         public string LeftFontTirePressure;
         public string RightFontTirePressure;

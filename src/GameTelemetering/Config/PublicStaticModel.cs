@@ -7,5 +7,6 @@ namespace GameTelemetering.Config
     {
         public static int PublicPortNumberiraForzaHorizon5 = 5300;
         public static int PublicPortNumberiraKartkraft = 5000;
+        public static int PublicPortNumberF12022 = 20777;
     }
 }

@@ -75,6 +75,45 @@ namespace GameTelemetering.ShareMedelInterface
         public TireData<float> SurfaceRumble;
         public TireData<TireTempInformation> TireTemp;
         public TireData<BrakeTemp> BrakeTemp;
+
+        public int VersionMinor;
+        public int PacketId;
+        public string packetFormat;
+        public string SessionID;
+        public int frameIdentifier;
+        public int playerCarIndex;
+        public int secondaryPlayerCarIndex;
+        public DriverData driverDataSinglePerson;
+        public float LapTimeBestLeader;
+        public long CurrentCircleTimeComparison;
+        public int PitState;
+        public int PitLimiter;
+        public int PitWindowStatus;
+        public float TotalMass;
+        public float EngineWaterTemp;
+        public int IdleRPM;
+        public int MaxGears;
+        public float frontBrakeBias;
+        public string fuelMix;
+        public float fuelRemaining;
+        public float fuelRemainingLaps;
+        public float FuelPerLap;
+        public float ersStoreEnergy;
+        public float ERSStoreEnergyPercent;
+        public float ersDeployedThisLap;
+        public int ErsDeployMode;
+        public float ChargedAmount;
+        public int FrontTireCompoundIndex;
+        public int RearTireCompoundIndex;
+        public string tyresAgeLaps;
+        public TireData<int> TireFlatspot;
+        public TireData<float> TireTemperature;
+        public TireData<double> SuspensionAcceleration;
+        public CarDamage CarDamage;
+        public string FrontLeftWingDamage;
+        public string FrontRightWingDamage;
+        public string RearWingDamage;
+        public string IsNetworkPaused;
     }
 
     /// <summary>

@@ -53,6 +53,14 @@ namespace GameTelemetering.ShareMedelInterface
     public struct DRS
     {
         public int Equipped;
+        public int Available;
+        public int Engaged;
+    }
+
+    public struct CarDamage
+    {
+        public float Engine;
+        public float Transmission;
     }
 
     public struct AidSettings
@@ -84,12 +92,18 @@ namespace GameTelemetering.ShareMedelInterface
         public int CarTypeRaw;
         public int Unused1;
         public int Unused2;
+        public int CarNumber;
     }
 
     public struct DriverData
     {
         public int CompletedLaps;
         public Sectors<float> SectorTimePreviousSelf;
+        public int Place;
+        public Vector3<float> Position;
+        public Vector3<float> worldForwardDir;
+        public Vector3<float> radianAngle;
+        public DriverInfo DriverInfo;
     }
 
     public struct PlayerData
@@ -102,6 +116,7 @@ namespace GameTelemetering.ShareMedelInterface
         public Vector3<double> Orientation;
         public Vector3<double> Rotation;
         public Vector3<double> AngularVelocity;
+        public Vector3<double> AngularAcceleration;
         public TireData<double> SuspensionDeflection;
         public TireData<double> SuspensionVelocity;
         public double ThirdSpringSuspensionDeflectionFront;

@@ -15,15 +15,15 @@ namespace GameTelemetering.GameLogic.F1.F12022
         public float m_worldVelocityY;
         public float m_worldVelocityZ;
         /// <summary>
-        /// Direction components are read as raw unsigned 16-bit values, with no scaling applied
+        /// Direction components are read as raw signed 16-bit values, with no scaling applied
         /// here.
         /// </summary>
-        public ushort m_worldForwardDirX;
-        public ushort m_worldForwardDirY;
-        public ushort m_worldForwardDirZ;
-        public ushort m_worldRightDirX;
-        public ushort m_worldRightDirY;
-        public ushort m_worldRightDirZ;
+        public short m_worldForwardDirX;
+        public short m_worldForwardDirY;
+        public short m_worldForwardDirZ;
+        public short m_worldRightDirX;
+        public short m_worldRightDirY;
+        public short m_worldRightDirZ;
         public float m_gForceLateral;
         public float m_gForceLongitudinal;
         public float m_gForceVertical;
@@ -48,13 +48,13 @@ namespace GameTelemetering.GameLogic.F1.F12022
             dataP.m_worldVelocityY = BitConverter.ToSingle(data, startIndex + 16);
             dataP.m_worldVelocityZ = BitConverter.ToSingle(data, startIndex + 20);
 
-            dataP.m_worldForwardDirX = BitConverter.ToUInt16(data, startIndex + 24);
-            dataP.m_worldForwardDirY = BitConverter.ToUInt16(data, startIndex + 26);
-            dataP.m_worldForwardDirZ = BitConverter.ToUInt16(data, startIndex + 28);
+            dataP.m_worldForwardDirX = BitConverter.ToInt16(data, startIndex + 24);
+            dataP.m_worldForwardDirY = BitConverter.ToInt16(data, startIndex + 26);
+            dataP.m_worldForwardDirZ = BitConverter.ToInt16(data, startIndex + 28);
 
-            dataP.m_worldRightDirX = BitConverter.ToUInt16(data, startIndex + 30);
-            dataP.m_worldRightDirY = BitConverter.ToUInt16(data, startIndex + 32);
-            dataP.m_worldRightDirZ = BitConverter.ToUInt16(data, startIndex + 34);
+            dataP.m_worldRightDirX = BitConverter.ToInt16(data, startIndex + 30);
+            dataP.m_worldRightDirY = BitConverter.ToInt16(data, startIndex + 32);
+            dataP.m_worldRightDirZ = BitConverter.ToInt16(data, startIndex + 34);
             dataP.m_gForceLateral = BitConverter.ToSingle(data, startIndex + 36);
             dataP.m_gForceLongitudinal = BitConverter.ToSingle(data, startIndex + 40);
             dataP.m_gForceVertical = BitConverter.ToSingle(data, startIndex + 44);

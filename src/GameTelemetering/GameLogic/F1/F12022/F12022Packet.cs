@@ -437,7 +437,7 @@ namespace GameTelemetering.GameLogic.F1.F12022
                     sharedMedel.frontBrakeBias = f12022PacketCarStatusData.carStatusData.frontBrakeBias;
                     // Last lap time minus current lap time in ms. With 92000 last and 30000
                     // current this gives 62000, which shrinks as the current lap runs on.
-                    sharedMedel.CurrentCircleTimeComparison = f12022PacketLapData._CarLapData.lastLapTimeInMS - f12022PacketLapData._CarLapData.currentLapTimeInMS;
+                    sharedMedel.CurrentCircleTimeComparison = (long)f12022PacketLapData._CarLapData.lastLapTimeInMS - f12022PacketLapData._CarLapData.currentLapTimeInMS;
 
                     // 单方用户
                     DriverData newDriverData = new DriverData();
@@ -512,26 +512,26 @@ namespace GameTelemetering.GameLogic.F1.F12022
                 {
                     // 汽车测试数据
                     Vector3<float> vector3_movedata = new Vector3<float>();
-                    vector3_movedata.X = f12022PacketMotionData.m_carMotionData[0].m_worldPositionX;
-                    vector3_movedata.Y = f12022PacketMotionData.m_carMotionData[0].m_worldPositionY;
-                    vector3_movedata.Z = f12022PacketMotionData.m_carMotionData[0].m_worldPositionZ;
+                    vector3_movedata.X = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldPositionX;
+                    vector3_movedata.Y = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldPositionY;
+                    vector3_movedata.Z = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldPositionZ;
                     sharedMedel.CarCgLocation = vector3_movedata;
                     playerData.Velocity = new Vector3<double>()
                     {
-                        X = f12022PacketMotionData.m_carMotionData[0].m_worldVelocityX,
-                        Y = f12022PacketMotionData.m_carMotionData[0].m_worldVelocityY
+                        X = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldVelocityX,
+                        Y = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldVelocityY
                     };
                     playerData.Orientation = new Vector3<double>()
                     {
-                        X = f12022PacketMotionData.m_carMotionData[0].m_worldForwardDirX,
-                        Y = f12022PacketMotionData.m_carMotionData[0].m_worldForwardDirY,
-                        Z = f12022PacketMotionData.m_carMotionData[0].m_worldForwardDirZ
+                        X = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldForwardDirX,
+                        Y = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldForwardDirY,
+                        Z = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldForwardDirZ
                     };
 
                     Orientation<float> orientation = new Orientation<float>();
-                    orientation.Yaw = f12022PacketMotionData.m_carMotionData[0].m_yaw;
-                    orientation.Pitch = f12022PacketMotionData.m_carMotionData[0].m_pitch;
-                    orientation.Roll = f12022PacketMotionData.m_carMotionData[0].m_roll;
+                    orientation.Yaw = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_yaw;
+                    orientation.Pitch = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_pitch;
+                    orientation.Roll = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_roll;
                     sharedMedel.CarOrientation = orientation;
 
                      // 汽车所有用户测试数据
@@ -575,49 +575,49 @@ namespace GameTelemetering.GameLogic.F1.F12022
 
                 if (f12022PacketMotionData.m_suspensionPosition != null)
                 {
-                    suspensionDeflection.FrontLeft = f12022PacketMotionData.m_suspensionPosition[0];
-                    suspensionDeflection.FrontRight = f12022PacketMotionData.m_suspensionPosition[1];
-                    suspensionDeflection.RearLeft = f12022PacketMotionData.m_suspensionPosition[2];
-                    suspensionDeflection.RearRight = f12022PacketMotionData.m_suspensionPosition[3];
+                    suspensionDeflection.FrontLeft = f12022PacketMotionData.m_suspensionPosition[2];
+                    suspensionDeflection.FrontRight = f12022PacketMotionData.m_suspensionPosition[3];
+                    suspensionDeflection.RearLeft = f12022PacketMotionData.m_suspensionPosition[0];
+                    suspensionDeflection.RearRight = f12022PacketMotionData.m_suspensionPosition[1];
                     playerData.SuspensionDeflection = suspensionDeflection;
                 }
 
                 TireData<double> suspensionDeflection2 = new TireData<double>();
                 if (f12022PacketMotionData.m_suspensionVelocity != null)
                 {
-                    suspensionDeflection2.FrontLeft = f12022PacketMotionData.m_suspensionVelocity[0];
-                    suspensionDeflection2.FrontRight = f12022PacketMotionData.m_suspensionVelocity[1];
-                    suspensionDeflection2.RearLeft = f12022PacketMotionData.m_suspensionVelocity[2];
-                    suspensionDeflection2.RearRight = f12022PacketMotionData.m_suspensionVelocity[3];
+                    suspensionDeflection2.FrontLeft = f12022PacketMotionData.m_suspensionVelocity[2];
+                    suspensionDeflection2.FrontRight = f12022PacketMotionData.m_suspensionVelocity[3];
+                    suspensionDeflection2.RearLeft = f12022PacketMotionData.m_suspensionVelocity[0];
+                    suspensionDeflection2.RearRight = f12022PacketMotionData.m_suspensionVelocity[1];
                 }
-                playerData.SuspensionDeflection = suspensionDeflection2;
+                playerData.SuspensionVelocity = suspensionDeflection2;
                 TireData<double> TireGrip2 = new TireData<double>();
                 // When the source array is null, the corners keep their default values and that
                 // object is still published.
                 if (f12022PacketMotionData.m_suspensionAcceleration != null)
                 {
-                    TireGrip2.FrontLeft = f12022PacketMotionData.m_suspensionAcceleration[0];
-                    TireGrip2.FrontRight = f12022PacketMotionData.m_suspensionAcceleration[1];
-                    TireGrip2.RearLeft = f12022PacketMotionData.m_suspensionAcceleration[2];
-                    TireGrip2.RearRight = f12022PacketMotionData.m_suspensionAcceleration[3];
+                    TireGrip2.FrontLeft = f12022PacketMotionData.m_suspensionAcceleration[2];
+                    TireGrip2.FrontRight = f12022PacketMotionData.m_suspensionAcceleration[3];
+                    TireGrip2.RearLeft = f12022PacketMotionData.m_suspensionAcceleration[0];
+                    TireGrip2.RearRight = f12022PacketMotionData.m_suspensionAcceleration[1];
                 }
                 sharedMedel.SuspensionAcceleration = TireGrip2;
                 TireData<float> TireSpeed = new TireData<float>();
                 if (f12022PacketMotionData.m_wheelSpeed != null)
                 {
-                    TireSpeed.FrontLeft = f12022PacketMotionData.m_wheelSpeed[0];
-                    TireSpeed.FrontRight = f12022PacketMotionData.m_wheelSpeed[1];
-                    TireSpeed.RearLeft = f12022PacketMotionData.m_wheelSpeed[2];
-                    TireSpeed.RearRight = f12022PacketMotionData.m_wheelSpeed[3];
+                    TireSpeed.FrontLeft = f12022PacketMotionData.m_wheelSpeed[2];
+                    TireSpeed.FrontRight = f12022PacketMotionData.m_wheelSpeed[3];
+                    TireSpeed.RearLeft = f12022PacketMotionData.m_wheelSpeed[0];
+                    TireSpeed.RearRight = f12022PacketMotionData.m_wheelSpeed[1];
                 }
                 sharedMedel.TireSpeed = TireSpeed;
                 TireData<float> TireGrip = new TireData<float>();
                 if (f12022PacketMotionData.wheelSlip != null)
                 {
-                    TireGrip.FrontLeft = f12022PacketMotionData.wheelSlip[0];
-                    TireGrip.FrontRight = f12022PacketMotionData.wheelSlip[1];
-                    TireGrip.RearLeft = f12022PacketMotionData.wheelSlip[2];
-                    TireGrip.RearRight = f12022PacketMotionData.wheelSlip[3];
+                    TireGrip.FrontLeft = f12022PacketMotionData.wheelSlip[2];
+                    TireGrip.FrontRight = f12022PacketMotionData.wheelSlip[3];
+                    TireGrip.RearLeft = f12022PacketMotionData.wheelSlip[0];
+                    TireGrip.RearRight = f12022PacketMotionData.wheelSlip[1];
                 }
                 sharedMedel.TireGrip = TireGrip;
 
@@ -646,10 +646,10 @@ namespace GameTelemetering.GameLogic.F1.F12022
                 TireData<float> EngineRps = new TireData<float>();
                 if (f12022PacketCarTelemetryData.CarTelemetryData.tyresSurfaceTemperature != null)
                 {
-                    EngineRps.FrontLeft = (float)f12022PacketCarTelemetryData.CarTelemetryData.tyresSurfaceTemperature[0];
-                    EngineRps.FrontRight = (float)f12022PacketCarTelemetryData.CarTelemetryData.tyresSurfaceTemperature[1];
-                    EngineRps.RearLeft = (float)f12022PacketCarTelemetryData.CarTelemetryData.tyresSurfaceTemperature[2];
-                    EngineRps.RearRight = (float)f12022PacketCarTelemetryData.CarTelemetryData.tyresSurfaceTemperature[3];
+                    EngineRps.FrontLeft = (float)f12022PacketCarTelemetryData.CarTelemetryData.tyresSurfaceTemperature[2];
+                    EngineRps.FrontRight = (float)f12022PacketCarTelemetryData.CarTelemetryData.tyresSurfaceTemperature[3];
+                    EngineRps.RearLeft = (float)f12022PacketCarTelemetryData.CarTelemetryData.tyresSurfaceTemperature[0];
+                    EngineRps.RearRight = (float)f12022PacketCarTelemetryData.CarTelemetryData.tyresSurfaceTemperature[1];
                 }
 
                 sharedMedel.TireTemperature = EngineRps;
@@ -658,13 +658,13 @@ namespace GameTelemetering.GameLogic.F1.F12022
                 BrakeTemp TireTemp = new BrakeTemp();
                 if (f12022PacketCarTelemetryData.CarTelemetryData.brakesTemperature != null)
                 {
-                    TireTemp.CurrentTemp = (float)f12022PacketCarTelemetryData.CarTelemetryData.brakesTemperature[0];
-                    TireTemp1.FrontLeft = TireTemp;
-                    TireTemp.CurrentTemp = (float)f12022PacketCarTelemetryData.CarTelemetryData.brakesTemperature[1];
-                    TireTemp1.FrontRight = TireTemp;
                     TireTemp.CurrentTemp = (float)f12022PacketCarTelemetryData.CarTelemetryData.brakesTemperature[2];
-                    TireTemp1.RearLeft = TireTemp;
+                    TireTemp1.FrontLeft = TireTemp;
                     TireTemp.CurrentTemp = (float)f12022PacketCarTelemetryData.CarTelemetryData.brakesTemperature[3];
+                    TireTemp1.FrontRight = TireTemp;
+                    TireTemp.CurrentTemp = (float)f12022PacketCarTelemetryData.CarTelemetryData.brakesTemperature[0];
+                    TireTemp1.RearLeft = TireTemp;
+                    TireTemp.CurrentTemp = (float)f12022PacketCarTelemetryData.CarTelemetryData.brakesTemperature[1];
                     TireTemp1.RearRight = TireTemp;
                 }
 
@@ -738,10 +738,10 @@ namespace GameTelemetering.GameLogic.F1.F12022
 
                 if (f12022PacketCarStatusData.carStatusData.tyresWear != null)
                 {
-                    TireWear.FrontLeft = f12022PacketCarStatusData.carStatusData.tyresWear[0];
-                    TireWear.FrontRight = f12022PacketCarStatusData.carStatusData.tyresWear[1];
-                    TireWear.RearLeft = f12022PacketCarStatusData.carStatusData.tyresWear[2];
-                    TireWear.RearRight = f12022PacketCarStatusData.carStatusData.tyresWear[3];
+                    TireWear.FrontLeft = f12022PacketCarStatusData.carStatusData.tyresWear[2];
+                    TireWear.FrontRight = f12022PacketCarStatusData.carStatusData.tyresWear[3];
+                    TireWear.RearLeft = f12022PacketCarStatusData.carStatusData.tyresWear[0];
+                    TireWear.RearRight = f12022PacketCarStatusData.carStatusData.tyresWear[1];
 
                 }
 
@@ -754,10 +754,10 @@ namespace GameTelemetering.GameLogic.F1.F12022
                 TireData<int> TireFlatspot = new TireData<int>();
                 if (f12022PacketCarStatusData.carStatusData.tyresDamage != null)
                 {
-                    TireFlatspot.FrontLeft =  f12022PacketCarStatusData.carStatusData.tyresDamage[0];
-                    TireFlatspot.FrontRight = f12022PacketCarStatusData.carStatusData.tyresDamage[1];
-                    TireFlatspot.RearLeft = f12022PacketCarStatusData.carStatusData.tyresDamage[2];
-                    TireFlatspot.RearRight = f12022PacketCarStatusData.carStatusData.tyresDamage[3];
+                    TireFlatspot.FrontLeft =  f12022PacketCarStatusData.carStatusData.tyresDamage[2];
+                    TireFlatspot.FrontRight = f12022PacketCarStatusData.carStatusData.tyresDamage[3];
+                    TireFlatspot.RearLeft = f12022PacketCarStatusData.carStatusData.tyresDamage[0];
+                    TireFlatspot.RearRight = f12022PacketCarStatusData.carStatusData.tyresDamage[1];
                 }
                 sharedMedel.TireFlatspot = TireFlatspot;
                 sharedMedel.FrontLeftWingDamage = f12022PacketCarStatusData.carStatusData.frontLeftWingDamage.ToString();
@@ -769,7 +769,6 @@ namespace GameTelemetering.GameLogic.F1.F12022
                 carDamage.Transmission = f12022PacketCarStatusData.carStatusData.gearBoxDamage;
                 sharedMedel.CarDamage = carDamage;
                 #region 暂时没啥用处数据
-                sharedMedel.frameIdentifier = f12022PacketCarStatusData.carStatusData.vehicleFiaFlags;
                 sharedMedel.IsNetworkPaused = f12022PacketCarStatusData.carStatusData.IsNetworkPaused.ToString();
                 sharedMedel.PitWindowStatus = f12022PacketCarStatusData.carStatusData.pitLimiterStatus;
                 #endregion
@@ -856,8 +855,8 @@ namespace GameTelemetering.GameLogic.F1.F12022
                 pluginDateModel.TC2 = sharedMedel.Gear.ToString();
                 pluginDateModel.ABS = sharedMedel.AidSettings.Abs.ToString();
 
-                pluginDateModel.TireWearRightFont = sharedMedel.TireWear.FrontLeft.ToString();
-                pluginDateModel.TireWearRightBack = sharedMedel.TireWear.FrontRight.ToString();
+                pluginDateModel.TireWearLeftFont = sharedMedel.TireWear.FrontLeft.ToString();
+                pluginDateModel.TireWearRightFont = sharedMedel.TireWear.FrontRight.ToString();
                 pluginDateModel.TireWearLeftBack = sharedMedel.TireWear.RearLeft.ToString();
                 pluginDateModel.TireWearRightBack = sharedMedel.TireWear.RearRight.ToString();
 

@@ -1,4 +1,3 @@
-using GameReaderCommon;
 using System;
 using static GameTelemetering.GameLogic.F1.F12021.F12021Telemetry;
 
@@ -50,6 +49,16 @@ struct F12022PacketMotionData // PacketId.Motion
             m_suspensionAcceleration = new float[] { BitConverter.ToSingle(data, 1376), BitConverter.ToSingle(data, 1380), BitConverter.ToSingle(data, 1384), BitConverter.ToSingle(data, 1388) },
             m_wheelSpeed = new float[] { BitConverter.ToSingle(data, 1392), BitConverter.ToSingle(data, 1396), BitConverter.ToSingle(data, 1400), BitConverter.ToSingle(data, 1404) },
             wheelSlip = new float[] { BitConverter.ToSingle(data, 1408), BitConverter.ToSingle(data, 1412), BitConverter.ToSingle(data, 1416), BitConverter.ToSingle(data, 1420) },
+            m_localVelocityX = BitConverter.ToSingle(data, 1424),
+            m_localVelocityY = BitConverter.ToSingle(data, 1428),
+            m_localVelocityZ = BitConverter.ToSingle(data, 1432),
+            m_angularVelocityX = BitConverter.ToSingle(data, 1436),
+            m_angularVelocityY = BitConverter.ToSingle(data, 1440),
+            m_angularVelocityZ = BitConverter.ToSingle(data, 1444),
+            m_angularAccelerationX = BitConverter.ToSingle(data, 1448),
+            m_angularAccelerationY = BitConverter.ToSingle(data, 1452),
+            m_angularAccelerationZ = BitConverter.ToSingle(data, 1456),
+            m_frontWheelsAngle = BitConverter.ToSingle(data, 1460),
 
         };
 
@@ -184,12 +193,11 @@ struct F12022PacketSessionData // Packet ID = 1
         //Read the Session Data
         f12022PcketSessionData._SessionData.weather = data[startIndex]; // 天气
         startIndex++;
-        // Convert.ToSByte on a byte is checked. Only bytes 0 to 127 convert; a larger byte throws
-        // OverflowException instead of wrapping to a negative value. The same rule applies to
+        // The cast to sbyte wraps, so the format's -1 (byte 255) reads as -1. The same applies to
         // trackId, the zone flags, the forecast temperatures and vehicleFiaFlags.
-        f12022PcketSessionData._SessionData.trackTemperature = Convert.ToSByte(data[startIndex]); // 赛道温度
+        f12022PcketSessionData._SessionData.trackTemperature = (sbyte)data[startIndex]; // 赛道温度
         startIndex++;
-        f12022PcketSessionData._SessionData.airTemperature = Convert.ToSByte(data[startIndex]); // 环境温度
+        f12022PcketSessionData._SessionData.airTemperature = (sbyte)data[startIndex]; // 环境温度
         startIndex++;
         f12022PcketSessionData._SessionData.totalLaps = data[startIndex]; // 全部的圈数
         startIndex++;
@@ -197,7 +205,7 @@ struct F12022PacketSessionData // Packet ID = 1
         startIndex += 2;
         f12022PcketSessionData._SessionData.sessionType = data[startIndex]; // 比赛类型
         startIndex++;
-        f12022PcketSessionData._SessionData.trackId = Convert.ToSByte(data[startIndex]); // 赛道ID
+        f12022PcketSessionData._SessionData.trackId = (sbyte)data[startIndex]; // 赛道ID
         startIndex++;
         // The postfix increment reads the byte and then advances, the same as the separate
         // increments around it.
@@ -226,7 +234,7 @@ struct F12022PacketSessionData // Packet ID = 1
             MarshalZone marshalZone = new MarshalZone();
             marshalZone.zoneStart = BitConverter.ToSingle(data, startIndex);
             startIndex += 4;
-            marshalZone.zoneFlag = Convert.ToSByte(data[startIndex]);
+            marshalZone.zoneFlag = (sbyte)data[startIndex];
             startIndex += 1;
 
             f12022PcketSessionData._SessionData.marshalZones[i] = marshalZone; // Assign the marshalZone struct to the session.marshalZones
@@ -253,16 +261,16 @@ struct F12022PacketSessionData // Packet ID = 1
             weatherForecastSample.weather = data[startIndex];
             startIndex++;
 
-            weatherForecastSample.trackTemperature = Convert.ToSByte(data[startIndex]);
+            weatherForecastSample.trackTemperature = (sbyte)data[startIndex];
             startIndex++;
 
-            weatherForecastSample.trackTemperatureChange = Convert.ToSByte(data[startIndex]);
+            weatherForecastSample.trackTemperatureChange = (sbyte)data[startIndex];
             startIndex++;
 
-            weatherForecastSample.airTemperature = Convert.ToSByte(data[startIndex]);
+            weatherForecastSample.airTemperature = (sbyte)data[startIndex];
             startIndex++;
 
-            weatherForecastSample.airTemperatureChange = Convert.ToSByte(data[startIndex]);
+            weatherForecastSample.airTemperatureChange = (sbyte)data[startIndex];
             startIndex++;
 
             weatherForecastSample.rainPercentage = (data[startIndex]);
@@ -1043,7 +1051,7 @@ struct F12022CarStatusData
         f12022CarStatusData.tyresAgeLaps = data[startIndex];
         startIndex++;
 
-        f12022CarStatusData.vehicleFiaFlags = Convert.ToSByte(data[startIndex]);
+        f12022CarStatusData.vehicleFiaFlags = (sbyte)data[startIndex];
         startIndex++;
 
         // Every ERS energy value is stored as raw / 4000000 * 100, not as the raw float. A raw
