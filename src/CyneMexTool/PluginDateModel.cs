@@ -20,6 +20,8 @@ namespace CyneMexTool
         public float LapTimeCurrentSelf;
         public string LastLapTime;
         public string CurrentLaptime;
+        public string BestLapTime;
+        public string LapSpeedDifference;
         public int LapNumber;
         public int Number;
         public int Ranking;

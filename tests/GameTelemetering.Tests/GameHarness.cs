@@ -5,8 +5,12 @@ using GameTelemetering.ShareMedelInterface;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 
 namespace GameTelemetering.Tests
 {
@@ -68,6 +72,31 @@ namespace GameTelemetering.Tests
             var floats = new float[count];
             foreach (var (index, value) in values) floats[index] = value;
             return floats.SelectMany(BitConverter.GetBytes).ToArray();
+        }
+
+        /// <summary>A stand-in for the game's process: a copy of the system's sleep program under the game's name.</summary>
+        protected static Process StartGame(string name)
+        {
+            var path = Path.Combine(Path.GetTempPath(), name);
+            if (!File.Exists(path)) File.Copy("/bin/sleep", path);
+            return Process.Start(new ProcessStartInfo(path, "600") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+        }
+
+        /// <summary>Publishes the game's shared memory under its name, as the game does.</summary>
+        protected static MemoryMappedFile Map<T>(string name, T data)
+        {
+            var map = MemoryMappedFile.CreateNew(name, Marshal.SizeOf(typeof(T)));
+            Write(map, data);
+            return map;
+        }
+
+        protected static void Write<T>(MemoryMappedFile map, T data)
+        {
+            var bytes = new byte[Marshal.SizeOf(typeof(T))];
+            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            Marshal.StructureToPtr(data, handle.AddrOfPinnedObject(), false);
+            handle.Free();
+            using (var stream = map.CreateViewStream()) stream.Write(bytes, 0, bytes.Length);
         }
 
         public virtual void Dispose()

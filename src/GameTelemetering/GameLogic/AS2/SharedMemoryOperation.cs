@@ -1,9 +1,6 @@
 using GameReaderCommon;
-using GameTelemetering.Debugs;
 using GameTelemetering.DeviceHelpers;
 using GameTelemetering.GameLogic.RRRE64.raceroom;
-using GameTelemetering.RRRE64.raceroom;
-using GameTelemetering.RRRE64.raceroom.shared;
 using GameTelemetering.ShareMedelInterface;
 using CyneMexTool;
 using NLog;
@@ -27,7 +24,8 @@ namespace GameTelemetering.GameLogic.AS2
 
         private readonly NLog.ILogger _logger = NLog.LogManager.GetCurrentClassLogger();
         /// <summary>
-        /// This is how long the loop runs, counted from start or from the last successful mapping.
+        /// This is the alive window, counted from start or from the last successful mapping and
+        /// restarted when it runs out.
         /// </summary>
         private readonly TimeSpan _timeAlive = TimeSpan.FromMinutes(10);
         /// <summary>
@@ -102,13 +100,12 @@ namespace GameTelemetering.GameLogic.AS2
                 {
                     var now = DateTime.UtcNow;
 
-                    // The ten-minute lifetime counts from thread start and is restarted when
-                    // mapping succeeds, so after mapping the loop reads for ten minutes and then
-                    // exits by itself.
+                    // The ten-minute window counts from thread start and is restarted when mapping
+                    // succeeds or when it runs out; reading carries on until ReadStop.
                     if (now.Subtract(started) > _timeAlive)
                     {
-                        _isRunning = false;
-                        break;
+                        started = DateTime.UtcNow;
+                        continue;
                     }
 
                     if (now.Subtract(lastReadStarted) < _timeInterval)
@@ -475,9 +472,9 @@ namespace GameTelemetering.GameLogic.AS2
 
                 _sharedMedel.FuelPressure = this.automoblistaData.mFuelPressureKPa;
 
-                _sharedMedel.fuelRemainingLaps = this.automoblistaData.mFuelCapacity;
                 // This is fill fraction times capacity, e.g. 0.25 × 80 = 20.
-                _sharedMedel.FuelCapacity = this.automoblistaData.mFuelLevel * this.automoblistaData.mFuelCapacity;
+                _sharedMedel.fuelRemainingLaps = this.automoblistaData.mFuelLevel * this.automoblistaData.mFuelCapacity;
+                _sharedMedel.FuelCapacity = this.automoblistaData.mFuelCapacity;
 
                 _sharedMedel.CarSpeed = this.automoblistaData.mSpeed;
                 _sharedMedel.EngineRps = this.automoblistaData.mRpm;
@@ -709,8 +706,9 @@ namespace GameTelemetering.GameLogic.AS2
                     LastImpactET = (byte)this.automoblistaData.mCrashState,
                     //车辆空气动力损坏
                     Aerodynamics = this.automoblistaData.mAeroDamage,
-                    Engine = this.automoblistaData.mCrashState
+                    Engine = this.automoblistaData.mEngineDamage
                 };
+                _sharedMedel.CarDamage = carDamage;
                 _sharedMedel.Player = playerData;
                 // This overrides the IsDriving value derived from mGameState earlier. Any positive
                 // engine rate marks the model as driving, with GamePaused = 1.

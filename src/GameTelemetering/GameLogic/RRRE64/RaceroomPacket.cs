@@ -533,7 +533,7 @@ namespace GameTelemetering.GameLogic.RRRE64
                 sharedMedel.LapValidState = _data.LapValidState;
                 sharedMedel.ScoreUnused1 = _data.ScoreUnused1;
                 sharedMedel.ScoreUnused2 = _data.ScoreUnused2;
-                sharedMedel.VehicleInfo.NumCylinders = _data.VehicleInfo.CarNumber;
+                sharedMedel.VehicleInfo.CarNumber = _data.VehicleInfo.CarNumber;
                 sharedMedel.VehicleInfo.SlotId = _data.VehicleInfo.SlotId;
                 sharedMedel.VehicleInfo.ModelId = _data.VehicleInfo.ModelId;
                 sharedMedel.VehicleInfo.Name = _data.VehicleInfo.Name;
@@ -652,10 +652,22 @@ namespace GameTelemetering.GameLogic.RRRE64
                 sharedMedel.TireTypeRear = _data.TireTypeRear;
                 sharedMedel.TireSubtypeFront = _data.TireSubtypeFront;
                 sharedMedel.TireSubtypeRear = _data.TireSubtypeRear;
-                sharedMedel.BrakeTemp.FrontRight.CurrentTemp = _data.BrakeTemp.RearRight.CurrentTemp;
-                sharedMedel.BrakeTemp.FrontRight.HotTemp = _data.BrakeTemp.RearRight.CurrentTemp;
-                sharedMedel.BrakeTemp.FrontRight.OptimalTemp = _data.BrakeTemp.RearRight.CurrentTemp;
-                sharedMedel.BrakeTemp.FrontRight.ColdTemp = _data.BrakeTemp.RearRight.CurrentTemp;
+                sharedMedel.BrakeTemp.FrontLeft.CurrentTemp = _data.BrakeTemp.FrontLeft.CurrentTemp;
+                sharedMedel.BrakeTemp.FrontLeft.HotTemp = _data.BrakeTemp.FrontLeft.HotTemp;
+                sharedMedel.BrakeTemp.FrontLeft.OptimalTemp = _data.BrakeTemp.FrontLeft.OptimalTemp;
+                sharedMedel.BrakeTemp.FrontLeft.ColdTemp = _data.BrakeTemp.FrontLeft.ColdTemp;
+                sharedMedel.BrakeTemp.FrontRight.CurrentTemp = _data.BrakeTemp.FrontRight.CurrentTemp;
+                sharedMedel.BrakeTemp.FrontRight.HotTemp = _data.BrakeTemp.FrontRight.HotTemp;
+                sharedMedel.BrakeTemp.FrontRight.OptimalTemp = _data.BrakeTemp.FrontRight.OptimalTemp;
+                sharedMedel.BrakeTemp.FrontRight.ColdTemp = _data.BrakeTemp.FrontRight.ColdTemp;
+                sharedMedel.BrakeTemp.RearLeft.CurrentTemp = _data.BrakeTemp.RearLeft.CurrentTemp;
+                sharedMedel.BrakeTemp.RearLeft.HotTemp = _data.BrakeTemp.RearLeft.HotTemp;
+                sharedMedel.BrakeTemp.RearLeft.OptimalTemp = _data.BrakeTemp.RearLeft.OptimalTemp;
+                sharedMedel.BrakeTemp.RearLeft.ColdTemp = _data.BrakeTemp.RearLeft.ColdTemp;
+                sharedMedel.BrakeTemp.RearRight.CurrentTemp = _data.BrakeTemp.RearRight.CurrentTemp;
+                sharedMedel.BrakeTemp.RearRight.HotTemp = _data.BrakeTemp.RearRight.HotTemp;
+                sharedMedel.BrakeTemp.RearRight.OptimalTemp = _data.BrakeTemp.RearRight.OptimalTemp;
+                sharedMedel.BrakeTemp.RearRight.ColdTemp = _data.BrakeTemp.RearRight.ColdTemp;
                 sharedMedel.BrakePressure.RearRight = _data.BrakePressure.RearRight;
                 sharedMedel.BrakePressure.FrontRight = _data.BrakePressure.FrontRight;
                 sharedMedel.BrakePressure.RearLeft = _data.BrakePressure.RearLeft;
@@ -691,8 +703,8 @@ namespace GameTelemetering.GameLogic.RRRE64
                 {
                     DriverData driver = default(DriverData);
                     driver.AidPenaltyWeight = source.AidPenaltyWeight;
-                    driver.BasePenaltyWeight = source.AidPenaltyWeight;
-                    driver.CarSpeed = source.AidPenaltyWeight;
+                    driver.BasePenaltyWeight = source.BasePenaltyWeight;
+                    driver.CarSpeed = source.CarSpeed;
                     driver.CompletedLaps = source.CompletedLaps;
                     driver.CurrentLapValid = source.CurrentLapValid;
                     driver.TrackSector = source.TrackSector;
