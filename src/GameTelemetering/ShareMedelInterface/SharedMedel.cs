@@ -214,6 +214,8 @@ namespace GameTelemetering.ShareMedelInterface
         public int EngineBrakeSetting;
         public float TractionControlPercent;
         public int NumCars;
+        public float LapSpeedDifference;
+        public int SpeedLimiter;
     }
 
     /// <summary>

@@ -331,15 +331,15 @@ namespace GameTelemetering.GameLogic.rF2
                   							};
                   							pluginDateModel.LeftBackTyre = new CyneMexTool.TireTemperature()
                   							{
-                  								Left = modle.TireTemperature.FrontRight,
-                  								Center = modle.TireTemperature.FrontRight,
-                  								Right = modle.TireTemperature.FrontRight
-                  							};
-                  							pluginDateModel.RightFontTyre = new CyneMexTool.TireTemperature()
-                  							{
                   								Left = modle.TireTemperature.RearLeft,
                   								Center = modle.TireTemperature.RearLeft,
                   								Right = modle.TireTemperature.RearLeft
+                  							};
+                  							pluginDateModel.RightFontTyre = new CyneMexTool.TireTemperature()
+                  							{
+                  								Left = modle.TireTemperature.FrontRight,
+                  								Center = modle.TireTemperature.FrontRight,
+                  								Right = modle.TireTemperature.FrontRight
                   							};
                   							pluginDateModel.RightBackTyre = new CyneMexTool.TireTemperature()
                   							{
@@ -378,7 +378,7 @@ namespace GameTelemetering.GameLogic.rF2
 
 
                   							}
-                  							pluginDateModel.LapTimeCurrentSelf = Convert.ToSingle((modle.LapTimeCurrentSelf * 1000).ToString("0"), new CultureInfo("en-US"));
+                  							pluginDateModel.LapTimeCurrentSelf = Convert.ToSingle(modle.LapTimeCurrentSelf.ToString("0"), new CultureInfo("en-US"));
                                             pluginDateModel.ABSLevel = (float)extended.mPhysics.mAntiLockBrakes;
                                             pluginDateModel.TCLevel = (float)extended.mPhysics.mTractionControl;
                                             // Sent as 100 minus the percentage, e.g. 0.56 becomes
