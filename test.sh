@@ -2,6 +2,7 @@
 # Builds the library and its tests, runs the tests under Mono, and ends with "N passed, N failed".
 set -u
 cd "$(dirname "$0")"
+export MONO_IOMAP=all
 dotnet build tests/GameTelemetering.Tests/GameTelemetering.Tests.csproj -c Release -nologo -v q || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 results=tests/GameTelemetering.Tests/bin/results.xml

@@ -16,6 +16,9 @@ namespace CyneMexTool
         public int flag;
         public int GamePaused;
         public int CurrentNumber;
+        public int RemainingNumber;
+        public string isEngineLimiterOn;
+        public float[] TyreTempM;
         public float fuelRemaining;
         public float LapTimeCurrentSelf;
         public string LastLapTime;

@@ -46,7 +46,11 @@ namespace HidLibrary
             var file = FilePath(name);
             lock (_fileLock)
             {
-                return file != null && File.Exists(file) ? File.ReadAllLines(file) : new string[0];
+                if (file == null || !File.Exists(file)) return new string[0];
+                using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                {
+                    return reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).ToArray();
+                }
             }
         }
 
@@ -78,7 +82,10 @@ namespace HidLibrary
             if (file == null) return;
             lock (_fileLock)
             {
-                File.AppendAllText(file, $"{devicePath}\t{report.ReportId}\t{BitConverter.ToString(report.Data ?? new byte[0]).Replace("-", "")}\n");
+                using (var writer = new StreamWriter(new FileStream(file, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete)))
+                {
+                    writer.Write($"{devicePath}\t{report.ReportId}\t{BitConverter.ToString(report.Data ?? new byte[0]).Replace("-", "")}\n");
+                }
             }
         }
 

@@ -11,6 +11,7 @@ using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using Xunit;
 
 namespace GameTelemetering.Tests
 {
@@ -49,7 +50,12 @@ namespace GameTelemetering.Tests
         protected string[] Cues() => hid.Output().Select(l => l.Substring(l.Length - 8))
             .Select(c => CueNames[c.Substring(0, 4)] + (c.EndsWith("open") ? " on" : " off")).ToArray();
 
-        protected void WaitCues(params string[] cues) => HidFolder.WaitFor(() => Cues().SequenceEqual(cues));
+        protected void WaitCues(params string[] cues)
+        {
+            var until = DateTime.Now.AddSeconds(5);
+            while (!Cues().SequenceEqual(cues) && DateTime.Now < until) System.Threading.Thread.Sleep(20);
+            Assert.Equal(cues, Cues());
+        }
 
         protected PluginDateModel WaitDashboard(Func<PluginDateModel, bool> condition)
         {

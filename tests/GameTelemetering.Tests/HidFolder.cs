@@ -24,14 +24,22 @@ namespace GameTelemetering.Tests
 
         public void Devices(params string[] devices) => File.WriteAllLines(Path.Combine(Dir, "devices"), devices);
 
-        public void Input(string path, string hex) => File.AppendAllText(Path.Combine(Dir, "input"), path + "\t" + hex + "\n");
+        public void Input(string path, string hex)
+        {
+            using (var writer = new StreamWriter(new FileStream(Path.Combine(Dir, "input"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
+            {
+                writer.Write(path + "\t" + hex + "\n");
+            }
+        }
 
         /// <summary>Each output line as "PATH REPORTID TEXT", the data decoded as ASCII.</summary>
         public string[] Output()
         {
             var file = Path.Combine(Dir, "output");
             if (!File.Exists(file)) return new string[0];
-            return File.ReadAllLines(file).Select(l => l.Split('\t')).Select(p =>
+            string text;
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) text = reader.ReadToEnd();
+            return text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split('\t')).Select(p =>
                 p[0] + " " + p[1] + " " + Encoding.ASCII.GetString(Enumerable.Range(0, p[2].Length / 2).Select(i => Convert.ToByte(p[2].Substring(i * 2, 2), 16)).ToArray())).ToArray();
         }
 

@@ -216,6 +216,15 @@ namespace GameTelemetering.ShareMedelInterface
         public int NumCars;
         public float LapSpeedDifference;
         public int SpeedLimiter;
+        public int BestTime;
+        public int CurrentNumBer;
+        public float Gas;
+        public float SteerAngle;
+        public float[] Acc;
+        public float accG_vertical;
+        public float accG_horizontal;
+        public float accG_frontal;
+        public TireData<float> Camber;
     }
 
     /// <summary>

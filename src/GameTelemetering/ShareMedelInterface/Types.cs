@@ -98,8 +98,8 @@ namespace GameTelemetering.ShareMedelInterface
 
     public struct AidSettings
     {
-        public int Abs;
-        public int Tc;
+        public float Abs;
+        public float Tc;
         public int Esp;
         public int Countersteer;
         public int Cornering;
@@ -221,6 +221,7 @@ namespace GameTelemetering.ShareMedelInterface
         public double FrontWingHeight;
         public double FrontRollAngle;
         public double RearRollAngle;
+        public double FrontRideHeight;
         public double Unused1;
         public TireData<double> SuspensionDeflection;
         public TireData<double> SuspensionVelocity;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Management;
-using System.Windows.Media.TextFormatting;
 
 namespace GameTelemetering.GameLogic.AC
 {

@@ -506,16 +506,16 @@ namespace GameTelemetering.GameLogic.AC
                 sharedMedel.TireDirt = new TireData<float>
                 {
                     FrontLeft = e.Physics.TyreDirtyLevel[0],
-                    FrontRight = e.Physics.TyreDirtyLevel[2],
-                    RearLeft = e.Physics.TyreDirtyLevel[1],
+                    FrontRight = e.Physics.TyreDirtyLevel[1],
+                    RearLeft = e.Physics.TyreDirtyLevel[2],
                     RearRight = e.Physics.TyreDirtyLevel[3]
                 };
 
                 sharedMedel.TireTemperature = new TireData<float>
                 {
                     FrontLeft = e.Physics.TyreCoreTemperature[0],
-                    FrontRight = e.Physics.TyreCoreTemperature[2],
-                    RearLeft = e.Physics.TyreCoreTemperature[1],
+                    FrontRight = e.Physics.TyreCoreTemperature[1],
+                    RearLeft = e.Physics.TyreCoreTemperature[2],
                     RearRight = e.Physics.TyreCoreTemperature[3]
                 };
 

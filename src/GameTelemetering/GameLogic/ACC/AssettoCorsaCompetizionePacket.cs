@@ -378,8 +378,8 @@ namespace GameTelemetering.GameLogic.ACC
 
 				ShareMedelInterface.TireData<float> tyreCoreTemperatureData = new ShareMedelInterface.TireData<float>();
 				tyreCoreTemperatureData.FrontLeft = e.Physics.TyreCoreTemperature[0];
-				tyreCoreTemperatureData.FrontRight = e.Physics.TyreCoreTemperature[2];
-				tyreCoreTemperatureData.RearLeft = e.Physics.TyreCoreTemperature[1];
+				tyreCoreTemperatureData.FrontRight = e.Physics.TyreCoreTemperature[1];
+				tyreCoreTemperatureData.RearLeft = e.Physics.TyreCoreTemperature[2];
 				tyreCoreTemperatureData.RearRight = e.Physics.TyreCoreTemperature[3];
 				sharedMedel.TireTemperature = tyreCoreTemperatureData;
 
@@ -400,8 +400,8 @@ namespace GameTelemetering.GameLogic.ACC
 				sharedMedel.Drs = drsData;
 
 				ShareMedelInterface.AidSettings aid = new ShareMedelInterface.AidSettings();
-				aid.Tc = int.Parse(e.Physics.TC.ToString(), new CultureInfo("en-US"));
-				aid.Abs = int.Parse(e.Physics.Abs.ToString(), new CultureInfo("en-US"));
+				aid.Tc = e.Physics.TC;
+				aid.Abs = e.Physics.Abs;
 				sharedMedel.AidSettings = aid;
 
 				ShareMedelInterface.Orientation<float> orientation = new ShareMedelInterface.Orientation<float>();
