@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-using ACToolsUtilities;
 
 using GameReaderCommon;
 
