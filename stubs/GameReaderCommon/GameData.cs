@@ -94,8 +94,19 @@ namespace GameReaderCommon
 
 namespace GameReaderCommon.Feedback
 {
+    /// <summary>Values for motion and vibration feedback, per wheel in front-left, front-right, rear-left, rear-right order.</summary>
     public class FeedbackData
     {
+        public double DefaultMaxSpeed { get; set; }
+        public double GroundSpeed { get; set; }
+        public double[] SuspensionVelocity { get; } = new double[4];
+        public double[] WheelRPS { get; } = new double[4];
+
+        /// <summary>The length of a velocity vector.</summary>
+        public static double ToSpeed(float[] velocity)
+        {
+            return Math.Sqrt(velocity.Sum(v => (double)v * v));
+        }
     }
 }
 

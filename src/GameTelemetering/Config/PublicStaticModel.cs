@@ -8,5 +8,6 @@ namespace GameTelemetering.Config
         public static int PublicPortNumberiraForzaHorizon5 = 5300;
         public static int PublicPortNumberiraKartkraft = 5000;
         public static int PublicPortNumberF12022 = 20777;
+        public static int PublicPortNumberWRC2023 = 20777;
     }
 }

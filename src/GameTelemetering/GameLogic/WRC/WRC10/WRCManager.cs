@@ -2,7 +2,7 @@ using CyneMexTool;
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
 using GameTelemetering.DeviceHelpers;
-using GameTelemetering.GameLogic.WMR;
+using GameTelemetering.Utils.ComputeOpponents;
 using System;
 using System.Globalization;
 using System.Linq;
@@ -201,6 +201,8 @@ namespace GameTelemetering.GameLogic.WRC.WRC10
             {
                 _isRunning = false;
                 var data = GetNewRawData();
+                this.data.OldData = this.data.NewData;
+                this.data.NewData = new StatusData<WrcTelemetry>(new GameUnitSettings()) { Raw = data, PacketTime = DateTime.Now };
                 if (IsGameRunning())
                 {
                     GetDataParser(data);
