@@ -1,0 +1,6 @@
+namespace AiRAPI.Data.Camera
+{
+    public interface ICameraGroup
+    {
+    }
+}
