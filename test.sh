@@ -4,6 +4,7 @@ set -u
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build tests/GameTelemetering.Tests/GameTelemetering.Tests.csproj -c Release -nologo -v q || exit 1
+dotnet build src/Start/Start.csproj -c Release -nologo -v q || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 results=tests/GameTelemetering.Tests/bin/results.xml
 rm -f "$results"

@@ -6,8 +6,8 @@ using GameTelemetering.GameLogic.AS2;
 using GameTelemetering.GameLogic.DirtRally1;
 using GameTelemetering.GameLogic.DirtRally2;
 using GameTelemetering.GameLogic.Ets2;
+using GameTelemetering.GameLogic.F1.F12021;
 using GameTelemetering.GameLogic.F1.F12022;
-using GameTelemetering.GameLogic.F1.F1EA;
 using GameTelemetering.GameLogic.F12023;
 using GameTelemetering.GameLogic.ForzaHorizon5;
 using GameTelemetering.GameLogic.Kartkraft;
@@ -55,6 +55,7 @@ namespace GameTelemetering
 
         internal static F12023Packet _f12023Packet;
         internal static F12022Packet _f12022Packet;
+        internal static F12021Packet _f12021Packet;
 
         private static readonly NLog.ILogger _log = LogManager.GetCurrentClassLogger();
 
@@ -231,6 +232,30 @@ namespace GameTelemetering
             {
                 _f12022Packet.CloseUdp();
                 _f12022Packet = null;
+            }
+        }
+
+        //======F1_2021游戏采集使用实例对象
+        public static void _getF12021Data(USBConnectHelper helper)
+        {
+            _f12021DataDispose();
+            Task.Run(() =>
+            {
+                _log.Trace("===================F1_2021 程序启动=================");
+                _f12021Packet = new F12021Packet(helper);
+                _f12021Packet.OpenUdp();
+            });
+        }
+
+        /// <summary>
+        /// 游戏由F1_2021切换到其他所使用的销废实例====================
+        /// </summary>
+        public static void _f12021DataDispose()
+        {
+            if (_f12021Packet != null)
+            {
+                _f12021Packet.CloseUdp();
+                _f12021Packet = null;
             }
         }
 

@@ -1,0 +1,9 @@
+namespace GameTelemetering.Models
+{
+    /// <summary>
+    /// 开关设置
+    /// </summary>
+    public class SwitchAll
+    {
+    }
+}
