@@ -29,16 +29,13 @@ namespace GameReaderCommon
     {
     }
 
-    /// <summary>Publishes a member under another name.</summary>
+    /// <summary>Publishes a member under another name; nothing reads it.</summary>
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class ExposeNameAttribute : Attribute
     {
         public ExposeNameAttribute(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
     }
 
     /// <summary>Forwards received datagrams to other programs; nothing is forwarded unless targets are set.</summary>
