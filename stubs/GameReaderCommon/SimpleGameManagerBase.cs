@@ -48,13 +48,15 @@ namespace GameReaderCommon
         private readonly string mapName;
         private MemoryMappedFile map;
         private bool disposed;
+        private bool read;
 
         public SharedMemoryReader(string mapName)
         {
             this.mapName = mapName;
         }
 
-        public bool IsRunning => map != null;
+        /// <summary>Whether the last sample that Data() handed out was read from the map.</summary>
+        public bool IsRunning => read;
 
         public void Start()
         {
@@ -78,7 +80,8 @@ namespace GameReaderCommon
         public T Data()
         {
             var current = map;
-            if (current == null) return default;
+            read = current != null;
+            if (!read) return default;
             var bytes = new byte[Marshal.SizeOf(typeof(T))];
             using (var stream = current.CreateViewStream(0, bytes.Length)) stream.Read(bytes, 0, bytes.Length);
             return PacketUtilities.ConvertToPacket<T>(bytes);

@@ -88,21 +88,37 @@ namespace GameTelemetering.Tests
             return Process.Start(new ProcessStartInfo(path, "600") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
         }
 
+        /// <summary>A block of the given size, zero but where given as (byte offset, int or float value).</summary>
+        protected static byte[] Block(int size, params (int offset, object value)[] values)
+        {
+            var bytes = new byte[size];
+            foreach (var (offset, value) in values) (value is int i ? BitConverter.GetBytes(i) : BitConverter.GetBytes((float)value)).CopyTo(bytes, offset);
+            return bytes;
+        }
+
         /// <summary>Publishes the game's shared memory under its name, as the game does.</summary>
         protected static MemoryMappedFile Map<T>(string name, T data)
         {
-            var map = MemoryMappedFile.CreateNew(name, Marshal.SizeOf(typeof(T)));
+            var map = MemoryMappedFile.CreateNew(name, Bytes(data).Length);
             Write(map, data);
             return map;
         }
 
         protected static void Write<T>(MemoryMappedFile map, T data)
         {
+            var bytes = Bytes(data);
+            using (var stream = map.CreateViewStream()) stream.Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>The bytes given, or the struct's bytes as marshalled.</summary>
+        private static byte[] Bytes<T>(T data)
+        {
+            if (data is byte[] given) return given;
             var bytes = new byte[Marshal.SizeOf(typeof(T))];
             var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
             Marshal.StructureToPtr(data, handle.AddrOfPinnedObject(), false);
             handle.Free();
-            using (var stream = map.CreateViewStream()) stream.Write(bytes, 0, bytes.Length);
+            return bytes;
         }
 
         public virtual void Dispose()

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
-using R3E = GameTelemetering.GameLogic.RRRE64.R3E.Data;
 
 namespace GameTelemetering.Tests
 {
@@ -17,17 +16,12 @@ namespace GameTelemetering.Tests
         [Fact]
         public void RaceRoomFollowsWheelSpeedsAndAidsAndPublishes()
         {
-            var data = new R3E.Shared
-            {
-                CarSpeed = 25f, EngineRps = 500f, MaxEngineRps = 900f, Gear = 3, LapTimePreviousSelf = 83.456f, LapTimeBestLeader = -1f,
-                TireSpeed = new R3E.TireData<float> { FrontLeft = 4.9f / 3.6f, FrontRight = 20f, RearLeft = 20f, RearRight = 20f },
-                AidSettings = new R3E.AidSettings { Tc = 5, Abs = 5 },
-                BrakeTemp = new R3E.TireData<R3E.BrakeTemp> { FrontLeft = new R3E.BrakeTemp { CurrentTemp = 300f }, RearRight = new R3E.BrakeTemp { CurrentTemp = 200f } },
-                VehicleInfo = new R3E.DriverInfo { CarNumber = 7 },
-                DriverData = new[] { new R3E.DriverData { CarSpeed = 40f, BasePenaltyWeight = 10f, AidPenaltyWeight = 20f } }.Concat(new R3E.DriverData[127]).ToArray(),
-            };
+            // The map at r3e.h's offsets: 1944 bytes, then 128 drivers of 292 bytes, the player's first.
+            byte[] Shared(float frontLeftSpeed, int tc, int abs, float speed) => Block(1944 + 128 * 292,
+                (1336, speed), (1340, 500f), (1344, 900f), (1352, 3), (1052, 83.456f), (1016, -1f), (1220, 7), (1468, abs), (1472, tc),
+                (1580, frontLeftSpeed), (1584, 20f), (1588, 20f), (1592, 20f), (1788, 300f), (1836, 200f), (2176, 40f), (2196, 10f), (2200, 20f));
             using (var game = StartGame("RRRE64"))
-            using (var map = Map("$R3E", data))
+            using (var map = Map("$R3E", Shared(4.9f / 3.6f, 5, 5, 25f)))
             {
                 var reader = new RaceroomPacket(helper);
                 var run = Task.Run(() => reader.ReadStart());
@@ -35,12 +29,9 @@ namespace GameTelemetering.Tests
                 {
                     WaitCues("lock on", "TC on", "ABS on");
                     var dash = WaitDashboard(d => d.Gear == "3");
-                    data.TireSpeed.FrontLeft = 5.1f / 3.6f;
-                    data.AidSettings = new R3E.AidSettings { Tc = 1 };
-                    Write(map, data);
+                    Write(map, Shared(5.1f / 3.6f, 1, 0, 25f));
                     WaitCues("lock on", "TC on", "ABS on", "lock off", "TC off");
-                    data.CarSpeed = 0f;
-                    Write(map, data);
+                    Write(map, Shared(5.1f / 3.6f, 1, 0, 0f));
                     WaitCues("lock on", "TC on", "ABS on", "lock off", "TC off", "ABS off");
 
                     Assert.Equal(new[] { "4775", "90", "01:23:456", "00:00:000" }, new[] { dash.RPM, dash.Speed, dash.LastLapTime, dash.BestLapTime });

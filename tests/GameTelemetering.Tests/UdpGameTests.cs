@@ -122,30 +122,34 @@ namespace GameTelemetering.Tests
             }
         }
 
-        /// <summary>A Kartkraft frame: dashboard values, and the front left wheel's slip angle.</summary>
+        /// <summary>A Kartkraft frame built to the published Frame.fbs: dashboard values, and the front left wheel's slip angle.</summary>
         private static byte[] KartkraftFrame(string identifier, float speed, float frontLeftSlipAngle)
         {
             var builder = new FlatBufferBuilder(256);
             var wheels = new[] { frontLeftSlipAngle, 0f, 0f, 0f }.Select(slip =>
             {
-                builder.StartTable(1);
-                builder.AddFloat(0, slip, 0);
+                builder.StartTable(2);
+                builder.AddFloat(1, slip, 0);
+                builder.AddByte(0, 1, 0);
                 return builder.EndTable();
             }).ToArray();
             builder.StartVector(4, 4, 4);
             foreach (var wheel in wheels.Reverse()) builder.AddOffset(wheel);
             var wheelVector = builder.EndVector();
-            builder.StartTable(19);
-            builder.AddOffset(12, wheelVector.Value, 0);
+            builder.StartTable(20);
+            builder.AddFloat(6, 0.5f, 0);
+            builder.AddFloat(7, 8f, 0);
+            builder.AddOffset(13, wheelVector.Value, 0);
+            builder.AddFloat(17, 100f, 0);
             var motion = builder.EndTable();
             builder.StartTable(11);
-            builder.AddFloat(0, 9000f, 0);
-            builder.AddFloat(1, speed, 0);
+            builder.AddFloat(0, speed, 0);
+            builder.AddFloat(1, 9000f, 0);
             builder.AddSbyte(5, 2, 0);
             builder.AddFloat(7, 50.5f, 0);
             builder.AddFloat(8, 12.25f, 0);
             builder.AddFloat(9, 51.25f, 0);
-            builder.AddByte(10, 3, 0);
+            builder.AddUshort(10, 3, 0);
             var dash = builder.EndTable();
             builder.StartTable(3);
             builder.AddOffset(1, motion, 0);
@@ -175,6 +179,7 @@ namespace GameTelemetering.Tests
                 Assert.NotNull(dash.RightBackTyre);
                 var shared = ShareMedelData.SharedMedel;
                 Assert.Equal((50.5f, 12, 3, 4), (shared.LapTimeBestSelf, shared.CurrentLapValid, shared.NumberOfLaps, shared.WheelsLength));
+                Assert.Equal((8.0, 100f), (shared.Player.LocalVelocity.X, shared.CarCgLocation.X));
             }
             finally
             {

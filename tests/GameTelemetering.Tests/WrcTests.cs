@@ -13,27 +13,29 @@ namespace GameTelemetering.Tests
     [Collection("Shared state")]
     public class WrcTests : GameHarness
     {
+        /// <summary>The map as the game's telemetry patch publishes it: 96 packed bytes, revs divided by ten, gear offset by one.</summary>
+        private static byte[] WrcSample(int gear) => Block(96, (0, 1), (4, 1), (8, gear), (12, 3f), (16, 4f), (36, 80), (40, 750), (44, 550), (64, 0.1f));
+
         [Fact]
-        public void WrcPublishesEachSampleOfItsMap()
+        public void WrcStartsBeforeItsMapAndPublishesEachSample()
         {
-            var sample = new WrcTelemetry { sequence_number = 1, engine_rpm = 650, engine_max_rpm = 800, gear = 3, velocity = new[] { 3f, 4f, 0f } };
-            using (var map = Map("Local\\WRC-8wSotWzFKAhBlbW10ZJBKaWMdWszbBXg", sample))
+            var manager = new WRCManager(helper);
+            var run = Task.Run(() => manager.ReadStart());
+            try
             {
-                var manager = new WRCManager(helper);
-                var run = Task.Run(() => manager.ReadStart());
-                try
+                Thread.Sleep(300);
+                using (var map = Map("Local\\WRC-8wSotWzFKAhBlbW10ZJBKaWMdWszbBXg", WrcSample(4)))
                 {
-                    var dash = WaitDashboard(d => d.RPM == "6500");
-                    Assert.Equal(new[] { "18", "8000", "2" }, new[] { dash.Speed, dash.MaxRPM, dash.Gear });
-                    sample.gear = 0;
-                    Write(map, sample);
+                    var dash = WaitDashboard(d => d.RPM == "5500");
+                    Assert.Equal(new[] { "18", "7500", "3" }, new[] { dash.Speed, dash.MaxRPM, dash.Gear });
+                    Write(map, WrcSample(0));
                     WaitDashboard(d => d.Gear == "R");
                 }
-                finally
-                {
-                    Assert.True(Task.Run(() => manager.ReadStop()).Wait(5000));
-                    Assert.True(run.Wait(3000));
-                }
+            }
+            finally
+            {
+                Assert.True(Task.Run(() => manager.ReadStop()).Wait(5000));
+                Assert.True(run.Wait(3000));
             }
         }
 

@@ -20,7 +20,7 @@ namespace GameTelemetering.GameLogic.Kartkraft
     }
 
     /// <summary>
-    /// Motion { pitch, roll, yaw, accelerationX/Y/Z, velocityX/Y/Z, angularVelocityX/Y/Z, wheels, worldPositionX/Y/Z, worldVelocityX/Y/Z }
+    /// Motion { pitch, roll, yaw, accelerationX/Y/Z, tractionLoss, velocityX/Y/Z, angularVelocityX/Y/Z, wheels, worldVelocityX/Y/Z, worldPositionX/Y/Z }
     /// </summary>
     public struct Motion
     {
@@ -36,27 +36,27 @@ namespace GameTelemetering.GameLogic.Kartkraft
         public float AccelerationX => Float(3);
         public float AccelerationY => Float(4);
         public float AccelerationZ => Float(5);
-        public float VelocityX => Float(6);
-        public float VelocityY => Float(7);
-        public float VelocityZ => Float(8);
-        public float AngularVelocityX => Float(9);
-        public float AngularVelocityY => Float(10);
-        public float AngularVelocityZ => Float(11);
+        public float VelocityX => Float(7);
+        public float VelocityY => Float(8);
+        public float VelocityZ => Float(9);
+        public float AngularVelocityX => Float(10);
+        public float AngularVelocityY => Float(11);
+        public float AngularVelocityZ => Float(12);
 
-        public Wheel? Wheels(int j) { int o = __p.__offset(28); return o != 0 ? new Wheel(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : (Wheel?)null; }
+        public Wheel? Wheels(int j) { int o = __p.__offset(30); return o != 0 ? new Wheel(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : (Wheel?)null; }
 
-        public int WheelsLength { get { int o = __p.__offset(28); return o != 0 ? __p.__vector_len(o) : 0; } }
+        public int WheelsLength { get { int o = __p.__offset(30); return o != 0 ? __p.__vector_len(o) : 0; } }
 
-        public float WorldPositionX => Float(13);
-        public float WorldPositionY => Float(14);
-        public float WorldPositionZ => Float(15);
-        public float WorldVelocityX => Float(16);
-        public float WorldVelocityY => Float(17);
-        public float WorldVelocityZ => Float(18);
+        public float WorldVelocityX => Float(14);
+        public float WorldVelocityY => Float(15);
+        public float WorldVelocityZ => Float(16);
+        public float WorldPositionX => Float(17);
+        public float WorldPositionY => Float(18);
+        public float WorldPositionZ => Float(19);
     }
 
     /// <summary>
-    /// Wheel { slipAngle }
+    /// Wheel { surface:ubyte, slipAngle }
     /// </summary>
     public struct Wheel
     {
@@ -64,11 +64,11 @@ namespace GameTelemetering.GameLogic.Kartkraft
 
         public Wheel(int i, ByteBuffer bb) { __p = new Table(i, bb); }
 
-        public float SlipAngle { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetFloat(o + __p.bb_pos) : 0f; } }
+        public float SlipAngle { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetFloat(o + __p.bb_pos) : 0f; } }
     }
 
     /// <summary>
-    /// Dashboard { rpm, speed, steer, throttle, brake, gear:byte, pos:ubyte, bestLap, currentLap, lastLap, lapCount:ubyte }
+    /// Dashboard { speed, rpm, steer, throttle, brake, gear:byte, pos:byte, bestLap, currentLap, lastLap, lapCount:ushort }
     /// </summary>
     public struct Dashboard
     {
@@ -80,8 +80,8 @@ namespace GameTelemetering.GameLogic.Kartkraft
 
         private byte Byte(int slot) { int o = __p.__offset(4 + 2 * slot); return o != 0 ? __p.bb.Get(o + __p.bb_pos) : (byte)0; }
 
-        public float Rpm => Float(0);
-        public float Speed => Float(1);
+        public float Speed => Float(0);
+        public float Rpm => Float(1);
         public float Steer => Float(2);
         public float Throttle => Float(3);
         public float Brake => Float(4);
@@ -90,6 +90,6 @@ namespace GameTelemetering.GameLogic.Kartkraft
         public float BestLap => Float(7);
         public float CurrentLap => Float(8);
         public float LastLap => Float(9);
-        public byte LapCount => Byte(10);
+        public ushort LapCount { get { int o = __p.__offset(24); return o != 0 ? __p.bb.GetUshort(o + __p.bb_pos) : (ushort)0; } }
     }
 }

@@ -203,8 +203,7 @@ namespace GameTelemetering.GameLogic.RRRE64.R3E.Data
         public Int32 SlotId;
         public Int32 ClassPerformanceIndex;
         public Int32 EngineType;
-        public Single CarWidth;
-        public Single CarLength;
+        // Where r3e.h 2.13+ has car_width and car_length.
         public Int32 Unused1;
         public Int32 Unused2;
     }
@@ -243,7 +242,7 @@ namespace GameTelemetering.GameLogic.RRRE64.R3E.Data
         public Int32 PenaltyType;
         public Int32 PenaltyReason;
         public Int32 EngineState;
-        public Vector3<Single> Orientation;
+        // Where r3e.h 2.13+ has orientation.
         public Int32 Unused1;
         public Single Unused2;
         public Single Unused3;
@@ -389,6 +388,7 @@ namespace GameTelemetering.GameLogic.RRRE64.R3E.Data
         public Single WaterLeft;
         public Int32 VehicleUnused1;
         public Single VehicleUnused2;
+        public Single VehicleUnused3;
 
         // Tires
         public Int32 TireType;
