@@ -40,6 +40,7 @@ namespace GameTelemetering.Start
             }
 
             var helper = USBConnectHelper.GetUSB();
+            Console.WriteLine("等待踏板连接…");
             helper.Init();
             // 通道1到4：TC、ABS、打滑、抱死
             for (int channel = 1; channel <= 4; channel++)

@@ -5,6 +5,7 @@ using GameTelemetering.DeviceHelpers;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace GameTelemetering.Tests
@@ -69,6 +70,18 @@ namespace GameTelemetering.Tests
             Assert.Equal("77", seen[0]);
             Assert.Equal(new byte[] { 0x0A, 0x1B }, stand.HexStringToByteArray("0A 1B"));
             Assert.Equal(new byte[] { 0xAB }, stand.HexStringToByteArray("ABC"));
+
+            // a quick reconnect writes each queued command once
+            stand.CloseUSB();
+            stand.ReBuild();
+            stand.Init();
+            lock (stand.Dic_CMD)
+            {
+                for (var i = 0; i < 40; i++) stand.Dic_CMD.Add(new byte[] { 2 }, Encoding.ASCII.GetBytes("q" + i));
+            }
+            HidFolder.WaitFor(() => { lock (stand.Dic_CMD) return stand.Dic_CMD.Count == 0; });
+            Thread.Sleep(300);
+            Assert.Equal(40, hid.Output().Length - 2);
             stand.CloseUSB();
         }
 

@@ -192,7 +192,7 @@ namespace GameTelemetering.Tests
         }
 
         [Fact]
-        public void CloseUsbEndsTheWatchdog()
+        public void CloseUsbEndsTheWatchdogAndReBuildStartsItAgain()
         {
             new HidFolder("3514 0003 pedal");
             helper = NewPedal();
@@ -205,6 +205,10 @@ namespace GameTelemetering.Tests
                 helper.CloseUSB();
                 Thread.Sleep(3500);
                 Assert.Equal(new[] { "TC True" }, seen);
+                helper.ReBuild();
+                helper.Init();
+                WaitSeen(2);
+                Assert.Equal(new[] { "TC True", "TC False" }, seen);
             }
             finally
             {

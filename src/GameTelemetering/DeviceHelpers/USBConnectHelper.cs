@@ -492,6 +492,13 @@ namespace GameTelemetering.DeviceHelpers
             _logger.Info($" 重新初始化USBConnect,vid:{_connect.vid},pid:{_connect.pid}");
 
             _connect.UsbConnect("踏板");
+            // CloseUSB ends the watchdog loop; a loop that has not yet seen that goes on.
+            bl_IsStopThread = false;
+            if (!thread.IsAlive)
+            {
+                thread = new Thread(SendMessageTHread) { IsBackground = true };
+                thread.Start();
+            }
         }
 
         public void GetMessage(ReadReportCallback callback)

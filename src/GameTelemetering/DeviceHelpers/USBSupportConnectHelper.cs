@@ -33,6 +33,7 @@ namespace GameTelemetering.DeviceHelpers
         public event RemovedEventHandler Removed;
         private byte[] Sendbytr;
         private bool bl_IsStopThread;
+        private System.Threading.Thread sendThread;
 
         private USBSupportConnectHelper()
         {
@@ -108,7 +109,12 @@ namespace GameTelemetering.DeviceHelpers
                             hidDevice = item;
                             _connect.AddEvent = true;
                             CurrentConnectDevice.EVAType = "M-DVF";
-                            new System.Threading.Thread(SendMessageTHread) { IsBackground = true }.Start();
+                            // A loop still running from before a quick CloseUSB and ReBuild goes on.
+                            if (sendThread == null || !sendThread.IsAlive)
+                            {
+                                sendThread = new System.Threading.Thread(SendMessageTHread) { IsBackground = true };
+                                sendThread.Start();
+                            }
                         }
                         catch (Exception)
                         {
