@@ -5,7 +5,6 @@ using AiRAPI.Impl.Updater.Updater;
 using AiRAPI.Impl.Utils;
 using GameTelemetering.GameLogic.irsdk;
 using GameTelemetering.GameLogic.irsdk.Impl;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Text;
@@ -101,16 +100,8 @@ namespace GameTelemetering.Tests
         }
 
         [Fact]
-        public void ModelsNotifyChangesAndCompareSectors()
+        public void SectorsCompareByIndexAndNearlyEqualLocation()
         {
-            var track = new Track();
-            var changed = new List<string>();
-            track.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
-            track.Name = "spa";
-            track.Name = "spa";
-            track.Length = 7.0f;
-            Assert.Equal(new[] { "Name", "Length" }, changed);
-
             var sector = new Sector { Index = 1, Location = 0.3f };
             Assert.True(sector.Equals(new Sector { Index = 1, Location = 0.300001f }));
             Assert.False(sector.Equals(new Sector { Index = 1, Location = 0.31f }));

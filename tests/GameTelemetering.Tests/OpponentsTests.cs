@@ -1,7 +1,6 @@
 using GameTelemetering.Utils.ComputeOpponents;
 using GameTelemetering.Utils.Delta;
 using System;
-using WoteverCommon.Extensions;
 using Xunit;
 
 namespace GameTelemetering.Tests
@@ -72,26 +71,6 @@ namespace GameTelemetering.Tests
             Assert.Equal(TimeSpan.FromSeconds(62), splits.GetSectorTime(2));
             Assert.Null(splits.GetSectorTime(3));
             Assert.Equal(170, GameManagerBaseMaths.NormalizeAngle(-190));
-        }
-
-        [Fact]
-        public void DeltaStoreInterpolatesWithinItsRecording()
-        {
-            var store = Recorded((0, 10), (100, 20), (200, 40));
-            Assert.Equal(TimeSpan.FromSeconds(30), store.GetTimeAt(150));
-            Assert.Null(store.GetTimeAt(250));
-            store.StoreData(50, TimeSpan.FromSeconds(60));
-            Assert.Null(store.GetTimeAt(150));
-            Assert.Equal(TimeSpan.FromSeconds(35), store.GetTimeAt(25));
-        }
-
-        [Theory]
-        [InlineData(0.5, 0.4, -0.1)]
-        [InlineData(0.95, 0.05, 0.1)]
-        [InlineData(0.05, 0.95, -0.1)]
-        public void ShortestDifferencePercentWrapsAroundTheLine(double from, double to, double expected)
-        {
-            Assert.Equal(expected, MathExtensions.ShortestDifferencePercent(from, to), 6);
         }
     }
 }

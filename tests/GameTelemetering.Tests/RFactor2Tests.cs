@@ -19,7 +19,7 @@ namespace GameTelemetering.Tests
             {
                 new rF2VehicleTelemetry
                 {
-                    mID = 5, mGear = 3, mEngineRPM = 7000, mLocalVel = new rF2Vec3 { z = 25 }, mFilteredThrottle = 0.5, mUnfilteredThrottle = rawThrottle,
+                    mID = 5, mGear = 3, mEngineRPM = 7000, mLocalVel = new rF2Vec3 { z = 25 }, mFilteredThrottle = 0.5, mUnfilteredThrottle = rawThrottle, mRearBrakeBias = 0.44,
                     mWheels = new[] { frontLeftRotation, 2f, 2f, 2f }.Select((rotation, i) => new rF2Wheel { mRotation = rotation, mPressure = 180 + i, mTemperature = new[] { 0, 353.15 + i, 0 } }).ToArray(),
                 },
             }.Concat(new rF2VehicleTelemetry[127]).ToArray(),
@@ -55,6 +55,7 @@ namespace GameTelemetering.Tests
                         new[] { dash.RPM, dash.Speed, dash.LastLapTime, dash.LeftFontTirePressure, dash.Surname.TrimEnd('\0'), dash.LapSpeedDifference });
                     Assert.Equal((81f, 82f, 30000f), (dash.RightFontTyre.Center, dash.LeftBackTyre.Center, dash.LapTimeCurrentSelf));
                     Assert.Equal((2f, 1f), (dash.ABSLevel, dash.TCLevel));
+                    Assert.Equal(56, dash.frontBrakeBias, 3);
                     using (var stream = pluginControl.CreateViewStream())
                     {
                         var bytes = new byte[16];

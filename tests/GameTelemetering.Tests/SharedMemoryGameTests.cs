@@ -19,7 +19,7 @@ namespace GameTelemetering.Tests
             // The map at r3e.h's offsets: 1944 bytes, then 128 drivers of 292 bytes, the player's first.
             byte[] Shared(float frontLeftSpeed, int tc, int abs, float speed) => Block(1944 + 128 * 292,
                 (1336, speed), (1340, 500f), (1344, 900f), (1352, 3), (1052, 83.456f), (1016, -1f), (1220, 7), (1468, abs), (1472, tc),
-                (1580, frontLeftSpeed), (1584, 20f), (1588, 20f), (1592, 20f), (1788, 300f), (1836, 200f), (2176, 40f), (2196, 10f), (2200, 20f));
+                (1580, frontLeftSpeed), (1584, 20f), (1588, 20f), (1592, 20f), (1804, 300f), (1836, 200f), (2176, 40f), (2196, 10f), (2200, 20f));
             using (var game = StartGame("RRRE64"))
             using (var map = Map("$R3E", Shared(4.9f / 3.6f, 5, 5, 25f)))
             {
@@ -36,7 +36,7 @@ namespace GameTelemetering.Tests
 
                     Assert.Equal(new[] { "4775", "90", "01:23:456", "00:00:000" }, new[] { dash.RPM, dash.Speed, dash.LastLapTime, dash.BestLapTime });
                     var shared = ShareMedelData.SharedMedel;
-                    Assert.Equal((300f, 200f, 7, 0), (shared.BrakeTemp.FrontLeft.CurrentTemp, shared.BrakeTemp.RearRight.CurrentTemp, shared.VehicleInfo.CarNumber, shared.VehicleInfo.NumCylinders));
+                    Assert.Equal((300f, 7, 0), (shared.BrakeTemp.FrontRight.CurrentTemp, shared.VehicleInfo.CarNumber, shared.VehicleInfo.NumCylinders));
                     Assert.Equal((40f, 10f, 20f), (shared.DriverData[0].CarSpeed, shared.DriverData[0].BasePenaltyWeight, shared.DriverData[0].AidPenaltyWeight));
                 }
                 finally

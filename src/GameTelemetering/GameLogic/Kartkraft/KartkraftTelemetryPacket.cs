@@ -218,8 +218,6 @@ namespace GameTelemetering.GameLogic.Kartkraft
                     shareMedelData.Throttle = frame.Dash.Value.Throttle;
                     shareMedelData.Brake = frame.Dash.Value.Brake;
                     shareMedelData.Gear = frame.Dash.Value.Gear;
-                    // Parsing through text throws if the value does not fit the target type. The
-                    // remaining Dash fields then keep their previous values.
                     shareMedelData.IncidentPoints = byte.Parse(frame.Dash.Value.Pos.ToString());
                     shareMedelData.LapTimeBestSelf = frame.Dash.Value.BestLap;
                     shareMedelData.CurrentLapValid = Convert.ToInt32(frame.Dash.Value.CurrentLap);

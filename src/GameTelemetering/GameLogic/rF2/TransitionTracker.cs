@@ -56,7 +56,7 @@ namespace GameTelemetering.GameLogic.rF2
                 model.MaxEngineRps = (float)vehicle.mEngineMaxRPM;
                 model.fuelRemaining = (float)vehicle.mFuel;
                 model.SpeedLimiter = vehicle.mSpeedLimiter;
-                model.frontBrakeBias = (float)(1 - vehicle.mRearBrakeBias);
+                model.frontBrakeBias = (float)vehicle.mRearBrakeBias;
                 model.Player.LocalVelocity = new Vector3<double> { X = vehicle.mLocalVel.x, Y = vehicle.mLocalVel.y, Z = vehicle.mLocalVel.z };
                 model.TirePressure = Wheels(vehicle.mWheels, w => w.mPressure);
                 model.TireWear = Wheels(vehicle.mWheels, w => w.mWear);
