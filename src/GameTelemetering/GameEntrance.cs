@@ -57,6 +57,13 @@ namespace GameTelemetering
         internal static F12022Packet _f12022Packet;
         internal static F12021Packet _f12021Packet;
 
+        /// <summary>
+        /// Each start's task or thread. A Dispose waits until it has made and started its reader
+        /// (or, for a reader whose start runs its loop, made it), so that it is not missed.
+        /// </summary>
+        private static Task _acsStart, _f12022Start, _f12021Start, _f12023Start, _raceroomStart, _raceroomWRCStart, _irsdkStart, _rF2Start, _dirtrally2Start, _dirtrally1Start, _forzaHorizon5Start, _AS2Start, _kartkraftStart, _ets2Start;
+        private static Thread _accStart;
+
         private static readonly NLog.ILogger _log = LogManager.GetCurrentClassLogger();
 
         /// <summary>
@@ -151,12 +158,13 @@ namespace GameTelemetering
         //=====AssettoCorsa 游戏采集使用实例对象
         public static void _getACSData(USBConnectHelper helper, double acWheelSlip)
         {
+            SpinWait.SpinUntil(() => _acsStart?.IsCompleted != false);
             if (_acs != null)
             {
                 _acsDispose();
             }
             // Built on a pool thread, so the caller returns before the reader exists.
-            Task.Run(() =>
+            _acsStart = Task.Run(() =>
             {
                 _acs = new AssettoCorsaPacket(helper, acWheelSlip);
                 _acs.StartGet();
@@ -168,6 +176,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _acsDispose()
         {
+            SpinWait.SpinUntil(() => _acsStart?.IsCompleted != false);
             if (_acs != null)
             {
                 _acs.StopGet();
@@ -181,19 +190,21 @@ namespace GameTelemetering
         //======ACC游戏采集使用实例对象
         public static void _getACCData(USBConnectHelper helper)
         {
+            SpinWait.SpinUntil(() => _accStart?.IsAlive != true);
             if (_acc != null)
             {
                 _accDispose();
             }
             // A dedicated background thread, so the ACC reader takes no pool thread and does not
             // keep the process alive. The name marks it in thread lists.
-            new Thread(() =>
+            _accStart = new Thread(() =>
             {
                 _log.Trace("===================AC2-Win64-Shipping 程序启动=================");
                 _acc = new AssettoCorsaCompetizionePacket(helper);
                 _acc.StartGet();
             })
-            { IsBackground = true, Name = "ACC" }.Start();
+            { IsBackground = true, Name = "ACC" };
+            _accStart.Start();
         }
 
         /// <summary>
@@ -201,6 +212,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _accDispose()
         {
+            SpinWait.SpinUntil(() => _accStart?.IsAlive != true);
             if (_acc != null)
             {
                 // StopGet runs before the field is cleared, so the reader that gets stopped is the
@@ -215,7 +227,7 @@ namespace GameTelemetering
         {
             // No null check is needed here, because the Dispose method checks for null itself.
             _f12022DataDispose();
-            Task.Run(() =>
+            _f12022Start = Task.Run(() =>
             {
                 _log.Trace("===================F1_22 程序启动=================");
                 _f12022Packet = new F12022Packet(helper);
@@ -228,6 +240,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _f12022DataDispose()
         {
+            SpinWait.SpinUntil(() => _f12022Start?.IsCompleted != false);
             if (_f12022Packet != null)
             {
                 _f12022Packet.CloseUdp();
@@ -239,7 +252,7 @@ namespace GameTelemetering
         public static void _getF12021Data(USBConnectHelper helper)
         {
             _f12021DataDispose();
-            Task.Run(() =>
+            _f12021Start = Task.Run(() =>
             {
                 _log.Trace("===================F1_2021 程序启动=================");
                 _f12021Packet = new F12021Packet(helper);
@@ -252,6 +265,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _f12021DataDispose()
         {
+            SpinWait.SpinUntil(() => _f12021Start?.IsCompleted != false);
             if (_f12021Packet != null)
             {
                 _f12021Packet.CloseUdp();
@@ -263,7 +277,7 @@ namespace GameTelemetering
         public static void _getF12023Data(USBConnectHelper helper)
         {
             _f12023DataDispose();
-            Task.Run(() =>
+            _f12023Start = Task.Run(() =>
             {
                 _log.Trace("===================F1_23 程序启动=================");
                 _f12023Packet = new F12023Packet(helper);
@@ -276,6 +290,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _f12023DataDispose()
         {
+            SpinWait.SpinUntil(() => _f12023Start?.IsCompleted != false);
             if (_f12023Packet != null)
             {
                 _f12023Packet.CloseUdp();
@@ -286,11 +301,12 @@ namespace GameTelemetering
         //======_raceroom游戏采集使用实例对象
         public static void _startListenRM(USBConnectHelper helper)
         {
+            SpinWait.SpinUntil(() => _raceroom != null || _raceroomStart?.IsCompleted != false);
             if (_raceroom != null)
             {
                 _raceroomDispose();
             }
-            Task.Run(() =>
+            _raceroomStart = Task.Run(() =>
             {
                 _log.Trace("===================RRRE64 程序启动=================");
                 _raceroom = new RaceroomPacket(helper);
@@ -303,21 +319,24 @@ namespace GameTelemetering
         /// </summary>
         public static void _raceroomDispose()
         {
+            SpinWait.SpinUntil(() => _raceroom != null || _raceroomStart?.IsCompleted != false);
             if (_raceroom != null)
             {
                 _raceroom.ReadStop();
                 _raceroom = null;
+                _raceroomStart = null;
             }
         }
 
         //======WRC10(WRC Kylotonn)游戏采集使用实例对象
         public static void _startListenWRC10(USBConnectHelper helper)
         {
+            SpinWait.SpinUntil(() => _raceroomWRC != null || _raceroomWRCStart?.IsCompleted != false);
             if (_raceroomWRC != null)
             {
                 _raceroomDisposeWRC();
             }
-            Task.Run(() =>
+            _raceroomWRCStart = Task.Run(() =>
             {
                 _log.Trace("===================WRC10程序启动=================");
                 _raceroomWRC = new WRCManager(helper);
@@ -330,10 +349,12 @@ namespace GameTelemetering
         /// </summary>
         public static void _raceroomDisposeWRC()
         {
+            SpinWait.SpinUntil(() => _raceroomWRC != null || _raceroomWRCStart?.IsCompleted != false);
             if (_raceroomWRC != null)
             {
                 _raceroomWRC.ReadStop();
                 _raceroomWRC = null;
+                _raceroomWRCStart = null;
             }
         }
 
@@ -346,11 +367,12 @@ namespace GameTelemetering
             _log.Trace("=====================iracing游戏启动=====================");
             // Kept for _listenCommonMsg, which switches the ABS light through this helper.
             _usbConnectHelper = helper;
+            SpinWait.SpinUntil(() => _irsdkStart?.IsCompleted != false);
             if (irsdkPacket != null)
             {
                 _IriracingdkDispose();
             }
-            Task.Run(() =>
+            _irsdkStart = Task.Run(() =>
             {
                 irsdkPacket = new IrsdkPacket(helper);
                 irsdkPacket.StartGet();
@@ -362,6 +384,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _IriracingdkDispose()
         {
+            SpinWait.SpinUntil(() => _irsdkStart?.IsCompleted != false);
             if (irsdkPacket != null)
             {
                 irsdkPacket.StopGet();
@@ -441,11 +464,12 @@ namespace GameTelemetering
         //======rF2游戏采集使用实例对象
         public static void _getRf2Data(USBConnectHelper helper)
         {
+            SpinWait.SpinUntil(() => _rF2Start?.IsCompleted != false);
             if (_rF2Operation != null)
             {
                 _rF2OperationDispose();
             }
-            Task.Run(() =>
+            _rF2Start = Task.Run(() =>
             {
                 _rF2Operation = new rF2Operation(helper);
                 _rF2Operation.ReadStart();
@@ -457,6 +481,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _rF2OperationDispose()
         {
+            SpinWait.SpinUntil(() => _rF2Start?.IsCompleted != false);
             if (_rF2Operation != null)
             {
                 _rF2Operation.StopGet();
@@ -468,7 +493,7 @@ namespace GameTelemetering
         public static void _getDirtrally2(USBConnectHelper helper)
         {
             _dirtrally2Dispose();
-            Task.Run(() =>
+            _dirtrally2Start = Task.Run(() =>
             {
                 _log.Trace("===================尘埃2 程序启动=================");
                 _dirtRallyGatDataPacket2 = new DirtRallyGatDataPacket2(helper);
@@ -481,6 +506,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _dirtrally2Dispose()
         {
+            SpinWait.SpinUntil(() => _dirtrally2Start?.IsCompleted != false);
             if (_dirtRallyGatDataPacket2 != null)
             {
                 _dirtRallyGatDataPacket2.CloseUdp();
@@ -492,7 +518,7 @@ namespace GameTelemetering
         public static void _getDirtrally1(USBConnectHelper helper)
         {
             _dirtrally1Dispose();
-            Task.Run(() =>
+            _dirtrally1Start = Task.Run(() =>
             {
                 _log.Trace("===================尘埃1 程序启动=================");
                 _dirtRallyGatDataPacket1 = new DirtRallyGatDataPacket1(helper);
@@ -505,6 +531,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _dirtrally1Dispose()
         {
+            SpinWait.SpinUntil(() => _dirtrally1Start?.IsCompleted != false);
             if (_dirtRallyGatDataPacket1 != null)
             {
                 _dirtRallyGatDataPacket1.CloseUdp();
@@ -516,7 +543,7 @@ namespace GameTelemetering
         public static void _getForzaHorizon5(USBConnectHelper helper)
         {
             _forzaHorizon5Dispose();
-            Task.Run(() =>
+            _forzaHorizon5Start = Task.Run(() =>
             {
                 _log.Trace("===================地平线5 程序启动=================");
                 _forzaHorizon5Packet = new ForzaHorizon5Packet(helper);
@@ -529,6 +556,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _forzaHorizon5Dispose()
         {
+            SpinWait.SpinUntil(() => _forzaHorizon5Start?.IsCompleted != false);
             if (_forzaHorizon5Packet != null)
             {
                 _forzaHorizon5Packet.CloseUdp();
@@ -539,11 +567,12 @@ namespace GameTelemetering
         //======ams2游戏采集使用实例对象
         public static void _startListenAS2(USBConnectHelper helper)
         {
+            SpinWait.SpinUntil(() => _AS2Start?.IsCompleted != false);
             if (sharedMemoryOperation != null)
             {
                 _AS2Dispose();
             }
-            Task.Run(() =>
+            _AS2Start = Task.Run(() =>
             {
                 _log.Trace("===================AMS2AVX.exe 程序启动=================");
                 sharedMemoryOperation = new SharedMemoryOperation(helper);
@@ -556,6 +585,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _AS2Dispose()
         {
+            SpinWait.SpinUntil(() => _AS2Start?.IsCompleted != false);
             if (sharedMemoryOperation != null)
             {
                 sharedMemoryOperation.ReadStop();
@@ -567,7 +597,7 @@ namespace GameTelemetering
         public static void _getKartkraft(USBConnectHelper helper)
         {
             _kartkraftDispose();
-            Task.Run(() =>
+            _kartkraftStart = Task.Run(() =>
             {
                 _log.Trace("===================Kartkraft 程序启动=================");
                 _kartkraftTelemetryPacket = new KartkraftTelemetryPacket(helper);
@@ -580,6 +610,7 @@ namespace GameTelemetering
         /// </summary>
         public static void _kartkraftDispose()
         {
+            SpinWait.SpinUntil(() => _kartkraftStart?.IsCompleted != false);
             if (_kartkraftTelemetryPacket != null)
             {
                 _kartkraftTelemetryPacket.CloseUdp();
@@ -591,7 +622,7 @@ namespace GameTelemetering
         public static void _getEts2(USBConnectHelper helper)
         {
             _getEts2Dispose();
-            Task.Run(() =>
+            _ets2Start = Task.Run(() =>
             {
                 _log.Trace("===================ETS2 程序启动=================");
                 _ets2KartkraftPacket = new Ets2KartkraftPacket(helper);
@@ -604,10 +635,12 @@ namespace GameTelemetering
         /// </summary>
         public static void _getEts2Dispose()
         {
+            SpinWait.SpinUntil(() => _ets2KartkraftPacket != null || _ets2Start?.IsCompleted != false);
             if (_ets2KartkraftPacket != null)
             {
                 _ets2KartkraftPacket.ReadStop();
                 _ets2KartkraftPacket = null;
+                _ets2Start = null;
             }
         }
     }

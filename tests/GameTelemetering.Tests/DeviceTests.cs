@@ -28,6 +28,7 @@ namespace GameTelemetering.Tests
             var hid = new HidFolder("3544 0002 brake");
             var brake = USBShoushaConnect.GetUSB();
             brake.Init();
+            brake.Init();
             Assert.True(brake.IsOpen && brake.IsConnected);
 
             brake.SendMessage("hb");

@@ -58,6 +58,11 @@ namespace GameTelemetering.Tests
                     Thread.Sleep(300);
                     Assert.True(Task.Run(dispose).Wait(10000), field);
                     Assert.Null(Reader(field));
+                    // a Dispose right after the start stops the reader that the start is making
+                    start();
+                    Assert.True(Task.Run(dispose).Wait(10000), field);
+                    Thread.Sleep(300);
+                    Assert.Null(Reader(field));
                 }
 
                 // a second start stops the first reader, which frees the port for the new one

@@ -50,7 +50,8 @@ namespace GameTelemetering.Tests
             Assert.Equal("CPPLite", CurrentConnectDevice.PadeType);
             Assert.Equal("CPP", CurrentConnectDevice.PadeTypeName);
             Assert.False(SystemParameter.IsNewAgreement);
-            helper.PedalHidReportReadWrite = r => See(Hex(r));
+            // a subscriber that throws does not end the read loop
+            helper.PedalHidReportReadWrite = r => { See(Hex(r)); throw new InvalidOperationException(); };
             helper.Removed += () => See("removed");
             helper.Inserted += () => See("inserted");
 
@@ -164,14 +165,15 @@ namespace GameTelemetering.Tests
         }
 
         [Theory]
-        [InlineData("3514 0003 pedal", "pedal 1 led1clos")]
-        [InlineData("3514 0009 pedal&col01|3514 0009 pedal&col02", "pedal&col02 2 $ctrPWM10000|pedal&col02 2 $absoff")]
+        [InlineData("3514 0003 pedal", "pedal 1 led1clos|pedal 1 ledzclos")]
+        [InlineData("3514 0009 pedal&col01|3514 0009 pedal&col02", "pedal&col02 2 $ctrPWM10000|pedal&col02 2 $absoff|pedal&col02 2 $ctrPWM20000|pedal&col02 2 $absoff")]
         public void WatchdogStopsVibrationAboutTwoSecondsAfterTheLastChange(string devices, string stop)
         {
             var hid = new HidFolder(devices.Split('|'));
             helper = NewPedal();
-            SystemParameter.PWMValue = 1;
+            SystemParameter.PWMValue = SystemParameter.PWMValue2 = 1;
             AllChannel.SetChannelDdata(1, 1);
+            AllChannel.SetChannelDdata(2, 1);
             var events = new List<string>();
             Action<CMDModel> listener = m => { lock (events) events.Add(m.DataType + " " + m.flag); };
             EventCenter.AddListener(EventMSGType.SetACCAndTV, listener);
@@ -181,7 +183,7 @@ namespace GameTelemetering.Tests
                 var sent = hid.Output().Length;
                 Thread.Sleep(1500);
                 Assert.Equal(sent, hid.Output().Length);
-                HidFolder.WaitFor(() => hid.Output().Length > sent && events.Count == 2, 3000);
+                HidFolder.WaitFor(() => hid.Output().Length >= sent + stop.Split('|').Length && events.Count == 2, 3000);
                 Assert.Equal(stop.Split('|'), hid.Output().Skip(sent));
                 Assert.Equal(new[] { "TC True", "TC False" }, events);
             }
@@ -247,8 +249,9 @@ namespace GameTelemetering.Tests
             Assert.Equal(new[] { "pedal&col02 1 clear", "pedal&col02 2 go", "pedal&col02 2 A" }, hid.Output());
 
             helper.CloseUSB();
-            Assert.False(helper.IsOpen || helper.ReadOnlyIsOpen || helper.GetUsb);
+            Assert.False(helper.IsOpen || helper.ReadOnlyIsOpen || helper.ReadOnlyIsConnected || helper.GetUsb);
             helper.ReBuild();
+            helper.Init();
             helper.Init();
             Assert.True(helper.IsOpen && helper.ReadOnlyIsOpen && helper.GetUsb);
             helper.SetGetUsbBool(false);

@@ -149,7 +149,12 @@ namespace GameTelemetering.DeviceHelpers
                             {
                                 //说明很长时间 没有往下发送过指令了
                                 var stopClos = CureentState.Substring(0, 4);
-                                SendMessage(stopClos + "clos");
+                                // Every channel still open gets its close command.
+                                lock (ListChanne)
+                                {
+                                    foreach (var channel in ListChanne) SendMessage(channel + "clos");
+                                    ListChanne.Clear();
+                                }
                                 CureentState = stopClos + "clos";
                                 CureentTImes = DateTime.Now;
                             }
@@ -161,6 +166,7 @@ namespace GameTelemetering.DeviceHelpers
                             {
                                 // Every channel opened through _hanlderInputNew is listed in
                                 // ListChanne and gets a PWM value of 0 here.
+                                lock (ListChanne)
                                 for (int i = 0; i < ListChanne.Count; i++)
                                 {
                                     string channel = ListChanne[i];
@@ -290,8 +296,13 @@ namespace GameTelemetering.DeviceHelpers
         /// </summary>
         public void Init()
         {
-            hidDevice = null;
-            hidDeviceRead = null;
+            // Devices that an earlier Init bound, with their handlers and read loops, stay until
+            // CloseUSB.
+            if (!_connect.AddEvent)
+            {
+                hidDevice = null;
+                hidDeviceRead = null;
+            }
             _logger.Info($"USBConnect状态:{_connect.GetUsb}");
             // Blocks the calling thread, polling once a second, until the device search sets
             // GetUsb. If no pedal is ever found, it does not return.
@@ -437,7 +448,8 @@ namespace GameTelemetering.DeviceHelpers
         {
             try
             {
-                PedalHidReportReadWrite?.Invoke(report);
+                // A subscriber's exception is logged and does not end the read loop.
+                try { PedalHidReportReadWrite?.Invoke(report); } catch (Exception ex) { _logger.Error(ex); }
                 Thread.Sleep(10);
                 // When bl_Two is set, no next read is queued and the loop ends after this report.
                 if (!bl_Two)
@@ -445,16 +457,16 @@ namespace GameTelemetering.DeviceHelpers
                     hidDevice.ReadReport(Device_InputReportReadWriteReceived);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                _logger.Error(ex);
             }
         }
         private void Device_InputReportReceived(HidReport report)
         {
             try
             {
-                PedalHidReport?.Invoke(report);
+                try { PedalHidReport?.Invoke(report); } catch (Exception ex) { _logger.Error(ex); }
                 Thread.Sleep(10);
                 // When bl_Fist is set, the read chain on the col01 collection stops.
                 if (!bl_Fist)
@@ -465,9 +477,9 @@ namespace GameTelemetering.DeviceHelpers
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                _logger.Error(ex);
             }
         }
         /// <summary>
@@ -711,6 +723,7 @@ namespace GameTelemetering.DeviceHelpers
                         hidDeviceRead.Removed -= _hidDeviceMain_RemovedRead;
                         hidDeviceRead.MonitorDeviceEvents = false;
                         hidDeviceRead.CloseDevice();
+                        hidDeviceRead.Dispose();
                     }
                     catch
                     {
@@ -731,6 +744,7 @@ namespace GameTelemetering.DeviceHelpers
             }
 
             hidDevice = null;
+            hidDeviceRead = null;
             _connect.GetUsb = false;
             bl_IsStopThread = true;
         }
@@ -1057,6 +1071,7 @@ namespace GameTelemetering.DeviceHelpers
                     CureentTImes = DateTime.Now;
                     CureentState = openStr;
                     cureentFlag = flag;
+                    lock (ListChanne) ListChanne.Add(openStr.Substring(0, 4));
                     SendMessage(openStr);
 
                 }
@@ -1065,6 +1080,7 @@ namespace GameTelemetering.DeviceHelpers
                     CureentTImes = DateTime.Now;
                     CureentState = closeStr;
                     cureentFlag = flag;
+                    lock (ListChanne) ListChanne.Remove(closeStr.Substring(0, 4));
                     SendMessage(closeStr);
                 }
             }
@@ -1092,7 +1108,7 @@ namespace GameTelemetering.DeviceHelpers
 
                     // The channel is recorded before sending so the watchdog can still stop it if
                     // the write fails.
-                    ListChanne.Add(channelNumber);
+                    lock (ListChanne) ListChanne.Add(channelNumber);
                     SendMessage(fourBytes);
                     // ABS additionally sends "$abson"/"$absoff" after the PWM command. The PWM
                     // command always goes first.
@@ -1113,6 +1129,7 @@ namespace GameTelemetering.DeviceHelpers
                     var sendBytes = USBBytes.addBytes(one, oneBytes);
                     // Remove drops only the first match. The Contains check is there so a channel
                     // that the watchdog has already stopped does not fail.
+                    lock (ListChanne)
                     if (ListChanne.Contains(channelNumber))
                     {
                         ListChanne.Remove(channelNumber);

@@ -69,8 +69,9 @@ namespace GameTelemetering.DeviceHelpers
         public void Init()
         {
             // Cleared first so IsOpen and IsConnected report false until the device is opened and
-            // bound again below.
-            hidDevice = null;
+            // bound again below. A device that an earlier Init bound, with its handlers, stays
+            // until CloseUSB.
+            if (!_connect.AddEvent) hidDevice = null;
             _logger.Info($"USBConnect状态:{_connect.GetUsb}");
             // Blocks the calling thread with no timeout, checking once a second, until discovery
             // or SetGetUsbBool sets GetUsb.

@@ -269,12 +269,12 @@ namespace GameTelemetering.DeviceHelpers
                                 Dic_CMDLS.Add(item.Key, item.Value);
                             }
                         }
-                    }
-                    foreach (var item in Dic_CMDLS)
-                    {
-                        // Removed after the loop, because changing a dictionary while enumerating
-                        // it throws InvalidOperationException.
-                        Dic_CMD.Remove(item.Key);
+                        foreach (var item in Dic_CMDLS)
+                        {
+                            // Removed after the loop, because changing a dictionary while enumerating
+                            // it throws InvalidOperationException.
+                            Dic_CMD.Remove(item.Key);
+                        }
                     }
                 }
                 catch (Exception ex)
