@@ -4,6 +4,7 @@ using GameTelemetering.ShareMedelInterface;
 using GameTelemetering.Utils;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -17,9 +18,9 @@ namespace GameTelemetering.Tests
     {
         private static int packet;
 
-        private static AC.Physics Physics(float brake, float gas, float[] slip, float frontLeftSpeed, float abs = 0.2f, float tc = 0.1f) => new AC.Physics
+        private static AC.Physics Physics(float brake, float gas, float[] slip, float frontLeftSpeed, float abs = 0.2f, float tc = 0.1f, float bias = 0.67f) => new AC.Physics
         {
-            PacketId = ++packet, SpeedKmh = 100, Gear = 4, Rpms = 6000, Brake = brake, Gas = gas, Abs = abs, TC = tc, BrakeBias = 0.67f,
+            PacketId = ++packet, SpeedKmh = 100, Gear = 4, Rpms = 6000, Brake = brake, Gas = gas, Abs = abs, TC = tc, BrakeBias = bias, SuspensionTravel = new[] { 0.05f, 0f, 0f, 0f },
             WheelSlip = slip, WheelAngularSpeed = new[] { frontLeftSpeed, 50f, 50f, 50f }, WheelsPressure = new[] { 26f, 26f, 26f, 26f },
             TyreCoreTemperature = new[] { 80f, 81f, 82f, 83f }, TyreDirtyLevel = new[] { 0f, 1f, 2f, 3f }, CarDamage = new[] { 0.5f, 0, 0, 0, 0 },
         };
@@ -34,6 +35,8 @@ namespace GameTelemetering.Tests
             using (var physics = Map("Local\\acpmf_physics", Physics(0.8f, 0f, new[] { 0.51f, 0f, 0f, 0f }, 0.9f)))
             {
                 var reader = new AssettoCorsaPacket(helper, 0);
+                // a system culture with a decimal comma
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
                 reader.StartGet();
                 try
                 {
@@ -51,11 +54,12 @@ namespace GameTelemetering.Tests
                     Assert.Equal(new[] { "3", "6000", "100", "1:23:456", "1.79" }, new[] { dash.Gear, dash.RPM, dash.Speed, dash.LastLapTime, dash.LeftFontTirePressure });
                     Assert.Equal((3, 7, 1, 81f), (dash.CurrentNumber, dash.RemainingNumber, dash.flag, dash.RightFontTyre.Center));
                     var shared = ShareMedelData.SharedMedel;
-                    Assert.Equal((1f, 82f, 8000f), (shared.TireDirt.FrontRight, shared.TireTemperature.RearLeft, shared.MaxEngineRps));
+                    Assert.Equal((1f, 82f, 8000f, 0.05), (shared.TireDirt.FrontRight, shared.TireTemperature.RearLeft, shared.MaxEngineRps, shared.Player.SuspensionTravelMetersFrontLeft));
                 }
                 finally
                 {
                     reader.StopGet();
+                    CultureInfo.DefaultThreadCurrentCulture = null;
                 }
             }
         }
@@ -84,6 +88,14 @@ namespace GameTelemetering.Tests
                         var dash = WaitDashboard(d => d.frontBrakeBias == 50f);
                         Assert.Equal(new[] { "3", "6000", "100", "1:23:456", "-1.23" }, new[] { dash.Gear, dash.RPM, dash.Speed, dash.LastLapTime, dash.LapSpeedDifference });
                         Assert.Equal((3f, 2f, 2, 81f), (dash.TCLevel, dash.ABSLevel, dash.flag, dash.RightFontTyre.Center));
+
+                        // the brake bias follows again after a stop and a new start
+                        reader.StopGet();
+                        reader.StartGet();
+                        Write(physics, Physics(0.8f, 0f, new float[4], 50f, 0f, 0f, 0.75f));
+                        Thread.Sleep(300);
+                        Write(physics, Physics(0.8f, 0f, new float[4], 50f, 0f, 0f, 0.75f));
+                        WaitDashboard(d => d.frontBrakeBias == 58f);
                     }
                 }
                 finally

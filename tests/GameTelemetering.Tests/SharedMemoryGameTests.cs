@@ -4,6 +4,7 @@ using GameTelemetering.ShareMedelInterface;
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -18,7 +19,7 @@ namespace GameTelemetering.Tests
         {
             // The map at r3e.h's offsets: 1944 bytes, then 128 drivers of 292 bytes, the player's first.
             byte[] Shared(float frontLeftSpeed, int tc, int abs, float speed) => Block(1944 + 128 * 292,
-                (1336, speed), (1340, 500f), (1344, 900f), (1352, 3), (1052, 83.456f), (1016, -1f), (1220, 7), (1468, abs), (1472, tc),
+                (Offset("TractionControlSetting"), 4), (Offset("TractionControlPercent"), 35f), (1336, speed), (1340, 500f), (1344, 900f), (1352, 3), (1052, 83.456f), (1016, -1f), (1220, 7), (1468, abs), (1472, tc),
                 (1580, frontLeftSpeed), (1584, 20f), (1588, 20f), (1592, 20f), (1804, 300f), (1836, 200f), (2176, 40f), (2196, 10f), (2200, 20f));
             using (var game = StartGame("RRRE64"))
             using (var map = Map("$R3E", Shared(4.9f / 3.6f, 5, 5, 25f)))
@@ -34,7 +35,7 @@ namespace GameTelemetering.Tests
                     Write(map, Shared(5.1f / 3.6f, 1, 0, 0f));
                     WaitCues("lock on", "TC on", "ABS on", "lock off", "TC off", "ABS off");
 
-                    Assert.Equal(new[] { "4775", "90", "01:23:456", "00:00:000" }, new[] { dash.RPM, dash.Speed, dash.LastLapTime, dash.BestLapTime });
+                    Assert.Equal(new[] { "4775", "90", "01:23:456", "00:00:000", "4", "35" }, new[] { dash.RPM, dash.Speed, dash.LastLapTime, dash.BestLapTime, dash.TC1, dash.TC2 });
                     var shared = ShareMedelData.SharedMedel;
                     Assert.Equal((300f, 7, 0), (shared.BrakeTemp.FrontRight.CurrentTemp, shared.VehicleInfo.CarNumber, shared.VehicleInfo.NumCylinders));
                     Assert.Equal((40f, 10f, 20f), (shared.DriverData[0].CarSpeed, shared.DriverData[0].BasePenaltyWeight, shared.DriverData[0].AidPenaltyWeight));
@@ -46,7 +47,12 @@ namespace GameTelemetering.Tests
                     Assert.True(run.Wait(3000));
                 }
             }
+            // a reader that never started stops at once
+            var idle = new RaceroomPacket(helper);
+            Assert.True(Task.Run(() => idle.ReadStop()).Wait(3000));
         }
+
+        private static int Offset(string field) => (int)Marshal.OffsetOf(typeof(GameTelemetering.GameLogic.RRRE64.R3E.Data.Shared), field);
 
         private static AutomoblistaData Ams2(float tyreRps, float slipSpeed, bool absActive) => new AutomoblistaData
         {

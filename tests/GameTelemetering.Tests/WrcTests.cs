@@ -37,6 +37,9 @@ namespace GameTelemetering.Tests
                 Assert.True(Task.Run(() => manager.ReadStop()).Wait(5000));
                 Assert.True(run.Wait(3000));
             }
+            // a manager that never started stops at once
+            var idle = new WRCManager(helper);
+            Assert.True(Task.Run(() => idle.ReadStop()).Wait(5000));
         }
 
         private static byte[] Datagram<T>(string code, T packet, int size = 0)

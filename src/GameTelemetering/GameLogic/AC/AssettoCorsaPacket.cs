@@ -463,10 +463,10 @@ namespace GameTelemetering.GameLogic.AC
                         Y = e.Physics.WheelAngularSpeed[1],
                         Z = e.Physics.WheelAngularSpeed[2]
                     },
-                    SuspensionTravelMetersFrontLeft = double.Parse(e.Physics.SuspensionTravel[0].ToString(), new CultureInfo("en-US")),
-                    SuspensionTravelMetersFrontRight = double.Parse(e.Physics.SuspensionTravel[1].ToString(), new CultureInfo("en-US")),
-                    SuspensionTravelMetersRearLeft = double.Parse(e.Physics.SuspensionTravel[2].ToString(), new CultureInfo("en-US")),
-                    SuspensionTravelMetersRearRight = double.Parse(e.Physics.SuspensionTravel[3].ToString(), new CultureInfo("en-US"))
+                    SuspensionTravelMetersFrontLeft = double.Parse(e.Physics.SuspensionTravel[0].ToString(new CultureInfo("en-US")), new CultureInfo("en-US")),
+                    SuspensionTravelMetersFrontRight = double.Parse(e.Physics.SuspensionTravel[1].ToString(new CultureInfo("en-US")), new CultureInfo("en-US")),
+                    SuspensionTravelMetersRearLeft = double.Parse(e.Physics.SuspensionTravel[2].ToString(new CultureInfo("en-US")), new CultureInfo("en-US")),
+                    SuspensionTravelMetersRearRight = double.Parse(e.Physics.SuspensionTravel[3].ToString(new CultureInfo("en-US")), new CultureInfo("en-US"))
                 };
 
                 sharedMedel.Player = playerData;

@@ -64,6 +64,8 @@ namespace GameTelemetering.GameLogic.ACC
 			ac.StaticInfoUpdated += ac_StaticInfoUpdated;
 			ac.Start();
 
+			// Cleared so the brake bias loop runs again when StartGet follows a StopGet.
+			bl_isTopsBrakeRadi = false;
 			thread = new Thread(OnACCBrakeBari);
 			// As a background thread, it does not keep the process alive after the forms close.
 			thread.IsBackground = true;

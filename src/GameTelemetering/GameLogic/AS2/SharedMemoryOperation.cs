@@ -139,9 +139,9 @@ namespace GameTelemetering.GameLogic.AS2
                         _print();
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    _logger.Debug("AMS2共享内存读取异常,ex:" + ex.Message + ex.StackTrace);
                 }
             }
 
@@ -169,7 +169,7 @@ namespace GameTelemetering.GameLogic.AS2
             thread_dr.Abort();
 
             //通过是否在运行中，判断 run线程 是否已退出
-            while (!_isRunning)
+            while (thread_dr.IsAlive)
             {
                 Thread.Sleep(100);
             }

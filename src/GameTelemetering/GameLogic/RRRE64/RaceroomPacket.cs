@@ -84,11 +84,9 @@ namespace GameTelemetering.GameLogic.RRRE64
             try
             {
                 _canRun = false;
-                // Waits only while _isRunning is false. _run sets it true on entry, drops it to
-                // false once the ten-minute alive window runs out, and sets it true again after
-                // its loop exits. So after a timeout this returns only once the loop has seen
-                // _canRun cleared.
-                while (!_isRunning)
+                // Waits while the loop runs: _run sets _isRunning true on entry and false once
+                // its loop exits, so the mapping is disposed only after the last read.
+                while (_isRunning)
                 {
                     Thread.Sleep(100);
                 }
@@ -118,11 +116,10 @@ namespace GameTelemetering.GameLogic.RRRE64
                 try
                 {
                     // The alive window starts with the loop and restarts on each successful
-                    // mapping. Once ten minutes pass, _isRunning goes false and the window
-                    // restarts. Polling and reading carry on, because only _canRun ends the loop.
+                    // mapping. Once ten minutes pass, the window restarts. Polling and reading
+                    // carry on, because only _canRun ends the loop.
                     if (now.Subtract(aliveStart) > _timeAlive)
                     {
-                        _isRunning = false;
                         aliveStart = DateTime.UtcNow;
                         continue;
                     }
@@ -180,7 +177,7 @@ namespace GameTelemetering.GameLogic.RRRE64
                     _logger.Debug("RRRe64共享内存读取异常,ex:" + ex.Message + ex.StackTrace);
                 }
             }
-            _isRunning = true;
+            _isRunning = false;
             _logger.Trace("All done!");
         }
 
@@ -460,10 +457,7 @@ namespace GameTelemetering.GameLogic.RRRE64
                 pitMenuState.FrontWing = _data.PitMenuState.FrontWing;
                 pitMenuState.RearTires = _data.PitMenuState.RearTires;
                 pitMenuState.FrontTires = _data.PitMenuState.FrontTires;
-                // This slot takes FuelLeft rounded to a whole number through the "0" format.
-                // Example: 12.5 gives "13" and then 13, and a negative FuelLeft gives a negative
-                // number.
-                pitMenuState.Fuel = Convert.ToInt32(_data.FuelLeft.ToString("0", _culture));
+                pitMenuState.Fuel = _data.PitMenuState.Fuel;
                 pitMenuState.Driverchange = _data.PitMenuState.Driverchange;
                 pitMenuState.Penalty = _data.PitMenuState.Penalty;
                 pitMenuState.Preset = _data.PitMenuState.Preset;
@@ -772,9 +766,8 @@ namespace GameTelemetering.GameLogic.RRRE64
 
                 pluginDateModel.Gear = sharedMedel.Gear.ToString();
                 pluginDateModel.RPM = raceroom.Utilities.RpsToRpm(sharedMedel.EngineRps).ToString("0", _culture);
-                // Decoded with the system default code page, and NUL padding stays in the string,
-                // unlike MapName.
-                pluginDateModel.Surname = Encoding.Default.GetString(sharedMedel.PlayerName);
+                // UTF-8 with the NUL padding dropped, like MapName.
+                pluginDateModel.Surname = Encoding.UTF8.GetString(sharedMedel.PlayerName).Replace("\0", "");
                 pluginDateModel.LeftFontTirePressure = sharedMedel.TirePressure.FrontLeft.ToString("0", _culture);
                 pluginDateModel.RightFontTirePressure = sharedMedel.TirePressure.FrontRight.ToString("0", _culture);
                 pluginDateModel.LeftBackTirePressure = sharedMedel.TirePressure.RearLeft.ToString("0", _culture);
@@ -810,8 +803,8 @@ namespace GameTelemetering.GameLogic.RRRE64
                 pluginDateModel.RightBackTyre = rearRightTyre;
 
                 pluginDateModel.EngineMode = sharedMedel.EngineMapSetting.ToString();
-                pluginDateModel.TC1 = sharedMedel.GearDashboard.ToString();
-                pluginDateModel.TC2 = sharedMedel.Gear.ToString();
+                pluginDateModel.TC1 = sharedMedel.TractionControlSetting.ToString();
+                pluginDateModel.TC2 = sharedMedel.TractionControlPercent.ToString("0", _culture);
                 pluginDateModel.ABS = sharedMedel.AidSettings.Abs.ToString("0", _culture);
                 pluginDateModel.ABS = sharedMedel.AidSettings.Abs.ToString("0", _culture);
                 pluginDateModel.TireWearLeftFont = sharedMedel.TireWear.FrontLeft.ToString("0.00", _culture);

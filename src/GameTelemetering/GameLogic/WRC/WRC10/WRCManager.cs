@@ -187,7 +187,7 @@ namespace GameTelemetering.GameLogic.WRC.WRC10
         /// <summary>
         /// 没有循环运行
         /// </summary>
-        private bool _isRunning;
+        private bool _isRunning = true;
         /// <summary>
         /// 开始循环
         /// </summary>
