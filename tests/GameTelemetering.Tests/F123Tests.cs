@@ -42,14 +42,15 @@ namespace GameTelemetering.Tests
                 Assert.Null(reader.LatestData.PacketCarTelemetryData);
 
                 Send23(Put(Put(Packet23(6, 1352), 29 + 60, (ushort)200, 0.8f, 0f, 0f, 0, 5, (ushort)11000), 29 + 60 + 30, 80, 81, 82, 83, 90, 91, 92, 93, (ushort)100, 21f, 22f, 23f, 24f));
-                Send23(Put(Packet23(7, 1239), 29 + 55, 2, 1, 1, 56, 0, 30f, 110f, 15f, (ushort)12000));
+                // 2 MJ in the store, 3 MJ deployed this lap
+                Send23(Put(Put(Put(Packet23(7, 1239), 29 + 55, 2, 1, 1, 56, 0, 30f, 110f, 15f, (ushort)12000), 29 + 55 + 37, 2000000f), 29 + 55 + 50, 3000000f));
                 Send23(Put(Put(Packet23(2, 1131), 29 + 50, 83456u, 100000u), 29 + 50 + 14, (ushort)1234));
                 Send23(Put(Packet23(5, 1107), 29 + 49 + 27, 57));
                 Send23(Put(Packet23(12, 231), 29, 1));
                 Send23(Put(Packet23(11, 1460), 29, 4));
                 var dash = WaitDashboard(d => d.LapSpeedDifference == "1234" && d.frontBrakeBias == 57);
                 Assert.Equal(new[] { "200", "5", "11000", "01:23:456", "1.58", "1", "12000" }, new[] { dash.Speed, dash.Gear, dash.RPM, dash.LastLapTime, dash.LeftFontTirePressure, dash.TC1, dash.MaxRPM });
-                Assert.Equal((82f, 83f, 15f), (dash.LeftFontTyre.Center, dash.RightFontTyre.Center, dash.fuelRemainingLaps));
+                Assert.Equal((82f, 83f, 15f, 0.5f), (dash.LeftFontTyre.Center, dash.RightFontTyre.Center, dash.fuelRemainingLaps, dash.ERSStoreEnergyPercent));
                 Assert.Equal(new[] { 1 }, reader.LatestData.PacketTyreSetsData.Keys);
                 Assert.Equal(new[] { 4 }, reader.LatestData.PacketSessionHistoryData.Keys);
 

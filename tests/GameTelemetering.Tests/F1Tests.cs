@@ -55,16 +55,21 @@ namespace GameTelemetering.Tests
             reader.OpenUdp();
             try
             {
-                byte[] Motion(float frontLeftSlip) => Put(Put(Put(Put(Packet(2022, 0, 1464), 24 + 60, 10f, 20f, 30f), 24 + 60 + 24, (ushort)65535), 1360, 0f, 0f, 7f), 1408, 0f, 0f, frontLeftSlip, 0f, 4f);
+                byte[] Motion(float frontLeftSlip, float frontLeftSpeed = 30f) => Put(Put(Put(Put(Packet(2022, 0, 1464), 24 + 60, 10f, 20f, 30f, 0f, 0f, 5f), 24 + 60 + 24, (ushort)65535), 1360, 0f, 0f, 7f),
+                    1392, 30f, 30f, frontLeftSpeed, 30f, 0f, 0f, frontLeftSlip, 0f, 4f);
+                // car 1's session history: its best lap is lap 3
+                var history = Put(Put(Put(Packet(2022, 11, 1155), 24, 1, 3, 0, 3), 31 + 11, 99999u), 31 + 22, 84000u);
                 Send(PublicStaticModel.PublicPortNumberF12022, Motion(0.5f));
                 HidFolder.WaitFor(() => ShareMedelData.SharedMedel.Player.LocalVelocity.X == 4.0);
-                foreach (var packet in new[] { Telemetry(2022), Status(2022), Lap(2022), Motion(0.5f) })
+                foreach (var packet in new[] { Telemetry(2022), Status(2022), Lap(2022), history, Motion(0.5f) })
                 {
                     Send(PublicStaticModel.PublicPortNumberF12022, packet);
                 }
                 WaitCues("WheelSlip on");
                 Send(PublicStaticModel.PublicPortNumberF12022, Motion(0.2f));
                 WaitCues("WheelSlip on", "WheelSlip off");
+                Send(PublicStaticModel.PublicPortNumberF12022, Motion(0.2f, 2f));
+                WaitCues("WheelSlip on", "WheelSlip off", "lock on");
 
                 var dash = WaitDashboard(d => d.CurrentNumber == 2 && d.MaxRPM == "12000");
                 Assert.Equal(new[] { "5", "11000", "200", "1.58" }, new[] { dash.Gear, dash.RPM, dash.Speed, dash.LeftFontTirePressure });
@@ -73,6 +78,7 @@ namespace GameTelemetering.Tests
                 var shared = ShareMedelData.SharedMedel;
                 Assert.Equal((10f, 20f, 777, 520f), (shared.CarCgLocation.X, shared.CarCgLocation.Y, shared.frameIdentifier, shared.BrakeTemp.FrontLeft.CurrentTemp));
                 Assert.Equal((-1.0, 7.0, "0"), (shared.Player.Orientation.X, shared.Player.SuspensionVelocity.FrontLeft, dash.TireWearLeftFont));
+                Assert.Equal((5.0, 84000f), (shared.Player.Velocity.Z, shared.LapTimeBestLeader));
             }
             finally
             {

@@ -40,6 +40,9 @@ namespace GameTelemetering.Tests
             Assert.Equal(2.5, car.GaptoLeaderSimHub.Value, 6);
             GameManagerBaseGapHelpers.UpdateGapToLeader(SimhubGapMode.MicroSectors, false, leader, car, 80, 5000, TimeSpan.FromSeconds(102.5));
             Assert.Equal(7, car.GaptoLeaderSimHub);
+            // a leader without lap progress leaves the gap unset
+            GameManagerBaseGapHelpers.UpdateGapToLeader(SimhubGapMode.Progress, false, new Opponent(), car, 80, 5000, TimeSpan.Zero);
+            Assert.Null(car.GaptoLeaderSimHub);
         }
 
         [Fact]

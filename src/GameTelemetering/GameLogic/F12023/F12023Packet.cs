@@ -89,6 +89,7 @@ namespace GameTelemetering.GameLogic.F12023
             }
             catch
             {
+                receivingUdpClient?.Dispose();
                 receivingUdpClient = null;
             }
         }
@@ -166,7 +167,7 @@ namespace GameTelemetering.GameLogic.F12023
         public void ParseData()
         {
             _running = true;
-            while (_running)
+            while (_running && _canRun)
             {
                 if (receivingUdpClient != null)
                 {
@@ -519,9 +520,9 @@ namespace GameTelemetering.GameLogic.F12023
                     pluginDateModel.fuelMix = statusData.m_fuelMix.ToString();
                     pluginDateModel.MaxRPM = statusData.m_maxRPM.ToString();
                     pluginDateModel.DRSAllow = statusData.m_drsAllowed;
-                    // Share of the store left after this lap's deployment. For example, (4,000,000
-                    // − 1,000,000) / 4,000,000 = 0.75.
-                    pluginDateModel.ERSStoreEnergyPercent = (statusData.m_ersStoreEnergy - statusData.m_ersDeployedThisLap) / statusData.m_ersStoreEnergy;
+                    // Share of the 4 MJ store that is left. For example, 3,000,000 / 4,000,000 =
+                    // 0.75.
+                    pluginDateModel.ERSStoreEnergyPercent = statusData.m_ersStoreEnergy / 4000000f;
                     pluginDateModel.ersDeployedThisLap = statusData.m_ersDeployedThisLap;
                     pluginDateModel.ersDeployMode = statusData.m_ersDeployMode;
                     pluginDateModel.ersStoreEnergy = statusData.m_ersStoreEnergy;

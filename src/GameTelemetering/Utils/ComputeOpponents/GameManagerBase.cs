@@ -760,12 +760,12 @@ namespace GameTelemetering.Utils.ComputeOpponents
 
         /// <summary>
         /// Limits delta sampling to once per 0.2 s of game time. The mark still advances when the
-        /// mode is not MicroSectors.
+        /// mode is not MicroSectors, and a game time that starts again below it resets it.
         /// </summary>
         private bool ShouldUpdateMicroSectorDelta()
         {
             var shouldUpdate = false;
-            if ((this.NewData.GuessedElaspedGameTime - this.lastDeltaUpdate).TotalSeconds >= 0.2)
+            if ((this.NewData.GuessedElaspedGameTime - this.lastDeltaUpdate).TotalSeconds >= 0.2 || this.NewData.GuessedElaspedGameTime < this.lastDeltaUpdate)
             {
                 this.lastDeltaUpdate = this.NewData.GuessedElaspedGameTime;
                 shouldUpdate = true;

@@ -59,9 +59,9 @@ namespace GameTelemetering.Utils.ComputeOpponents
                 {
                     nullable4 = new double?(nullable7.GetValueOrDefault() * num);
                 }
-                // Needs CurrentLapHighPrecision on the leader. For example, leader at 3.50,
-                // opponent at 3.25 and a best lap of 80 s give a 20 s gap.
-                i.GaptoLeaderSimHub = new double?(nullable2.Value - nullable4.Value);
+                // Needs CurrentLapHighPrecision on the leader, else the gap is null. For example,
+                // leader at 3.50, opponent at 3.25 and a best lap of 80 s give a 20 s gap.
+                i.GaptoLeaderSimHub = nullable2 - nullable4;
             }
         }
 

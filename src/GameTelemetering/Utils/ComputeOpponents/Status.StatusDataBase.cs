@@ -516,12 +516,12 @@ namespace GameTelemetering.Utils.ComputeOpponents
 
 
         /// <summary>
-        /// True when IsInPit or IsInPitLane is above zero; PitLimiterOn is not consulted. Zero or
-        /// negative values in both give false.
+        /// True when IsInPit, IsInPitLane or PitLimiterOn is above zero. Zero or negative values in
+        /// all three give false.
         /// </summary>
         public bool IsPitlimiterOrPitLane()
         {
-            return IsInPit > 0 || IsInPitLane > 0;
+            return IsInPit > 0 || IsInPitLane > 0 || PitLimiterOn > 0;
         }
     }
 }

@@ -415,7 +415,7 @@ namespace GameTelemetering.GameLogic.F1.F12021
                     pluginDateModel.MaxRPM = playerData.m_maxRPM.ToString();
                     pluginDateModel.DRSAllow = playerData.m_drsAllowed;
                     //ERS百分比
-                    pluginDateModel.ERSStoreEnergyPercent = (playerData.m_ersStoreEnergy - playerData.m_ersDeployedThisLap) / playerData.m_ersStoreEnergy;
+                    pluginDateModel.ERSStoreEnergyPercent = playerData.m_ersStoreEnergy / 4000000f;
                     pluginDateModel.ersDeployedThisLap = playerData.m_ersDeployedThisLap;
                     pluginDateModel.ersDeployMode = playerData.m_ersDeployMode;
                     pluginDateModel.ersStoreEnergy = playerData.m_ersStoreEnergy;
@@ -459,8 +459,9 @@ namespace GameTelemetering.GameLogic.F1.F12021
                 MSGActionDel.SetRegionMSG(pluginDateModel);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logger.Error(ex);
             }
 
         }

@@ -185,7 +185,7 @@ namespace GameTelemetering.GameLogic.F1.F12022
             // arrived.
             _running = true;
 
-            while (_running)
+            while (_running && _canRun)
             {
                 try
                 {
@@ -196,12 +196,13 @@ namespace GameTelemetering.GameLogic.F1.F12022
                     }
                     catch (Exception e)
                     {
+                        // Nothing new came in, so the previous datagram is not handled again.
+                        _logger.Debug("F12022接收数据异常：ex:" + e.Message);
+                        continue;
                     }
 
 
 
-                    // When Receive throws, the exception is swallowed and receiveBytes still holds
-                    // the previous datagram. That datagram is then handled again on this pass.
                     F12022PacketHeader header = F12022PacketHeader.FromByteArray(receiveBytes);
 
                     // Datagrams of any other format are only reported on the console. The slip
@@ -328,12 +329,13 @@ namespace GameTelemetering.GameLogic.F1.F12022
                     }
 
 
-                    // Only the "off" lock signal is ever sent here. With speed 100 and wheel
-                    // speeds {30,30,30,30}, both halves are true and "lock" false is sent. With
-                    // speed 100 and one wheel at 2, the first half fails and nothing is sent, so
-                    // the device keeps its last lock state.
-                    if (!(speed > 20 && (wheelspeed[0] < 5f || wheelspeed[1] < 5f || wheelspeed[2] < 5f || wheelspeed[3] < 5f)) &&
-                        (speed < 20 || wheelspeed[0] > 5f || wheelspeed[1] > 5f || wheelspeed[2] > 5f || wheelspeed[3] > 5f))
+                    // Above 20 with any wheel below 5 the wheel locks and "lock" true is sent. With
+                    // speed 100 and wheel speeds {30,30,30,30}, "lock" false is sent.
+                    if (speed > 20 && (wheelspeed[0] < 5f || wheelspeed[1] < 5f || wheelspeed[2] < 5f || wheelspeed[3] < 5f))
+                    {
+                        _helper.SendDataByType("lock", true);
+                    }
+                    else if (speed < 20 || wheelspeed[0] > 5f || wheelspeed[1] > 5f || wheelspeed[2] > 5f || wheelspeed[3] > 5f)
                     {
                         _helper.SendDataByType("lock", false);
                     }
@@ -467,10 +469,9 @@ namespace GameTelemetering.GameLogic.F1.F12022
 
                 try
                 {
-                    // Only the array is null-checked. carIdxl must lie inside lapHistoryData,
-                    // otherwise the catch also skips the PitState assignment below.
-                    if (f12022PacketSessionHistoryData._SessionHistoryData.lapHistoryData != null)
-                        sharedMedel.LapTimeBestLeader = f12022PacketSessionHistoryData._SessionHistoryData.lapHistoryData[f12022PacketSessionHistoryData._SessionHistoryData.carIdxl].lapTimeInMS;
+                    // The best lap's number counts from 1; 0 means no lap yet.
+                    if (f12022PacketSessionHistoryData._SessionHistoryData.lapHistoryData != null && f12022PacketSessionHistoryData._SessionHistoryData.bestLapTimeLapNuml > 0)
+                        sharedMedel.LapTimeBestLeader = f12022PacketSessionHistoryData._SessionHistoryData.lapHistoryData[f12022PacketSessionHistoryData._SessionHistoryData.bestLapTimeLapNuml - 1].lapTimeInMS;
                     sharedMedel.PitState = f12022PacketCarStatusData.carStatusData.pitLimiterStatus;
                 }
                 catch (Exception e)
@@ -519,7 +520,8 @@ namespace GameTelemetering.GameLogic.F1.F12022
                     playerData.Velocity = new Vector3<double>()
                     {
                         X = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldVelocityX,
-                        Y = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldVelocityY
+                        Y = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldVelocityY,
+                        Z = f12022PacketMotionData.m_carMotionData[f12022PacketMotionData.header.playerCarIndex].m_worldVelocityZ
                     };
                     playerData.Orientation = new Vector3<double>()
                     {

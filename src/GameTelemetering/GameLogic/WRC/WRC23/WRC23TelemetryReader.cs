@@ -268,6 +268,7 @@ namespace GameTelemetering.GameLogic.WRC.WRC23
                 // Set first so the loops stop and InitUdp refuses to rebind while the sockets are
                 // closed.
                 disposedValue = true;
+                Application.ApplicationExit -= Application_ApplicationExit;
                 if (disposing)
                 {
                     try
