@@ -16,11 +16,11 @@ namespace GameTelemetering.Tests
     public class UdpGameTests : GameHarness
     {
         /// <summary>
-        /// A Codemasters extradata=3 packet at 90 km/h in the pits, sector 2, gear 3, all wheels at the given speed.
+        /// A Codemasters extradata=3 packet at 90 km/h in the pits, sector 2, gear 3, TC 2, 35.5 l of fuel, all wheels at the given speed.
         /// </summary>
         private static byte[] DirtPacket(float wheelSpeed) => Floats(66,
             (7, 25f), (22, 0.7f), (25, wheelSpeed), (26, wheelSpeed), (27, wheelSpeed), (28, wheelSpeed), (33, 3f), (37, 650f), (39, 5f),
-            (47, 1f), (48, 2f), (49, 31.5f), (51, 400f), (55, 20f), (56, 21f), (57, 22f), (58, 23f), (60, 10f), (62, 83.457f));
+            (43, 2f), (45, 35.5f), (47, 1f), (48, 2f), (49, 31.5f), (51, 400f), (55, 20f), (56, 21f), (57, 22f), (58, 23f), (60, 10f), (62, 83.457f));
 
         [Fact]
         public void DirtRally2LocksAroundItsThresholdAndPublishes()
@@ -60,7 +60,7 @@ namespace GameTelemetering.Tests
                 Send(20777, DirtPacket(2.1f));
                 WaitCues("lock on", "lock off");
 
-                Assert.Equal(new[] { "650", "90", "22", "0" }, new[] { dash.RPM, dash.Speed, dash.LeftFontTirePressure, dash.TireWearLeftFont });
+                Assert.Equal(new[] { "650", "90", "22", "0", "2" }, new[] { dash.RPM, dash.Speed, dash.LeftFontTirePressure, dash.TireWearLeftFont, dash.TC1 });
                 Assert.NotNull(dash.RightBackTyre);
                 var shared = ShareMedelData.SharedMedel;
                 Assert.Equal((2, 31.5f, 400f, 22f, 10), (shared.TrackSector, shared.SectorTimesBestSelf.Sector1, shared.BrakeTemp.RearLeft.CurrentTemp, shared.TirePressure.FrontLeft, shared.RaceSessionLaps.Race1));

@@ -323,7 +323,7 @@ namespace GameTelemetering.GameLogic.DirtRally1
                 var fuels = GetFloatByBytes(commonMsgBuff, startIndex: 180);
                 var pits = new PitMenuState
                 {
-                    Fuel = int.Parse(fuels.ToString()),
+                    Fuel = Convert.ToInt32(fuels),
                 };
                 sharedMedel.PitMenuState = pits;
 
@@ -462,8 +462,8 @@ namespace GameTelemetering.GameLogic.DirtRally1
                 }
 
                 pluginDateModel.EngineMode = sharedMedel.EngineMapSetting.ToString();
-                pluginDateModel.TC1 = sharedMedel.GearDashboard.ToString();
-                pluginDateModel.TC2 = sharedMedel.Gear.ToString();
+                pluginDateModel.TC1 = sharedMedel.AidSettings.Tc.ToString();
+                pluginDateModel.TC2 = sharedMedel.AidSettings.Tc.ToString();
                 pluginDateModel.ABS = sharedMedel.AidSettings.Abs.ToString();
                 pluginDateModel.TireWearLeftFont = sharedMedel.TireWear.FrontLeft.ToString();
                 pluginDateModel.TireWearRightFont = sharedMedel.TireWear.FrontRight.ToString();

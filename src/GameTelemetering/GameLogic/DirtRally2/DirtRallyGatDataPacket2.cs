@@ -183,7 +183,7 @@ namespace GameTelemetering.GameLogic.DirtRally2
 					{
 						this._helper.SendDataByType("lock", true);
 					}
-					else if (this.speed < 10 || Math.Abs(this.wheelSpeed[0]) > 2 || Math.Abs(this.wheelSpeed[1]) > Dirtrally2 || Math.Abs(this.wheelSpeed[2]) > Dirtrally2 || Math.Abs(this.wheelSpeed[3]) > Dirtrally2)
+					else if (this.speed < 10 || Math.Abs(this.wheelSpeed[0]) > Dirtrally2 || Math.Abs(this.wheelSpeed[1]) > Dirtrally2 || Math.Abs(this.wheelSpeed[2]) > Dirtrally2 || Math.Abs(this.wheelSpeed[3]) > Dirtrally2)
 					{
 						Console.WriteLine("22");
 						this._helper.SendDataByType("lock", false);
@@ -196,7 +196,7 @@ namespace GameTelemetering.GameLogic.DirtRally2
 				}
 				catch (Exception exception2)
 				{
-                  
+					this._logger.Debug("尘埃2数据处理异常：ex:" + exception2.Message);
 				}
 				Thread.Sleep(5);
 			}
@@ -313,9 +313,9 @@ namespace GameTelemetering.GameLogic.DirtRally2
                 var lateralForce = new TireData<float>
                 {
                     FrontLeft = GetFloatByBytes(commonMsgBuff, 136),
-                    FrontRight = GetFloatByBytes(commonMsgBuff, 140),
+                    FrontRight = GetFloatByBytes(commonMsgBuff, 136),
                     RearLeft = GetFloatByBytes(commonMsgBuff, 136),
-                    RearRight = GetFloatByBytes(commonMsgBuff, 140)
+                    RearRight = GetFloatByBytes(commonMsgBuff, 136)
                 };
                 _sharedMedel.LateralForce = lateralForce;
                
@@ -362,8 +362,7 @@ namespace GameTelemetering.GameLogic.DirtRally2
 
                     _sharedMedel.PitMenuState = new PitMenuState
                     {
-                        Fuel = int.Parse(
-                            GetFloatByBytes(commonMsgBuff, 180).ToString(), new CultureInfo("en-US"))
+                        Fuel = Convert.ToInt32(GetFloatByBytes(commonMsgBuff, 180))
                     };
                     _sharedMedel.FuelCapacity = GetFloatByBytes(commonMsgBuff, 184);
                     _sharedMedel.InPits = int.Parse(
