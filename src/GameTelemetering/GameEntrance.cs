@@ -61,7 +61,7 @@ namespace GameTelemetering
         /// Each start's task or thread. A Dispose waits until it has made and started its reader
         /// (or, for a reader whose start runs its loop, made it), so that it is not missed.
         /// </summary>
-        private static Task _acsStart, _f12022Start, _f12021Start, _f12023Start, _raceroomStart, _raceroomWRCStart, _irsdkStart, _rF2Start, _dirtrally2Start, _dirtrally1Start, _forzaHorizon5Start, _AS2Start, _kartkraftStart, _ets2Start;
+        private static Task _acsStart, _f12022Start, _f12021Start, _f12023Start, _raceroomStart, _wrcManagerStart, _irsdkStart, _rF2Start, _dirtrally2Start, _dirtrally1Start, _forzaHorizon5Start, _AS2Start, _kartkraftStart, _ets2Start;
         private static Thread _accStart;
 
         private static readonly NLog.ILogger _log = LogManager.GetCurrentClassLogger();
@@ -71,7 +71,7 @@ namespace GameTelemetering
         /// </summary>
         internal static RaceroomPacket _raceroom;
 
-        internal static WRCManager _raceroomWRC;
+        internal static WRCManager _wrcManager;
 
         /// <summary>
         /// 用来udp采集的
@@ -331,16 +331,16 @@ namespace GameTelemetering
         //======WRC10(WRC Kylotonn)游戏采集使用实例对象
         public static void _startListenWRC10(USBConnectHelper helper)
         {
-            SpinWait.SpinUntil(() => _raceroomWRC != null || _raceroomWRCStart?.IsCompleted != false);
-            if (_raceroomWRC != null)
+            SpinWait.SpinUntil(() => _wrcManager != null || _wrcManagerStart?.IsCompleted != false);
+            if (_wrcManager != null)
             {
                 _raceroomDisposeWRC();
             }
-            _raceroomWRCStart = Task.Run(() =>
+            _wrcManagerStart = Task.Run(() =>
             {
                 _log.Trace("===================WRC10程序启动=================");
-                _raceroomWRC = new WRCManager(helper);
-                _raceroomWRC.ReadStart();
+                _wrcManager = new WRCManager(helper);
+                _wrcManager.ReadStart();
             });
         }
 
@@ -349,12 +349,12 @@ namespace GameTelemetering
         /// </summary>
         public static void _raceroomDisposeWRC()
         {
-            SpinWait.SpinUntil(() => _raceroomWRC != null || _raceroomWRCStart?.IsCompleted != false);
-            if (_raceroomWRC != null)
+            SpinWait.SpinUntil(() => _wrcManager != null || _wrcManagerStart?.IsCompleted != false);
+            if (_wrcManager != null)
             {
-                _raceroomWRC.ReadStop();
-                _raceroomWRC = null;
-                _raceroomWRCStart = null;
+                _wrcManager.ReadStop();
+                _wrcManager = null;
+                _wrcManagerStart = null;
             }
         }
 

@@ -42,7 +42,7 @@ namespace GameTelemetering.Tests
                     ("_f12021Packet", () => GameEntrance._getF12021Data(helper), GameEntrance._f12021DataDispose),
                     ("_f12023Packet", () => GameEntrance._getF12023Data(helper), GameEntrance._f12023DataDispose),
                     ("_raceroom", () => GameEntrance._startListenRM(helper), GameEntrance._raceroomDispose),
-                    ("_raceroomWRC", () => GameEntrance._startListenWRC10(helper), GameEntrance._raceroomDisposeWRC),
+                    ("_wrcManager", () => GameEntrance._startListenWRC10(helper), GameEntrance._raceroomDisposeWRC),
                     ("irsdkPacket", () => GameEntrance._getIRacingData(helper), GameEntrance._IriracingdkDispose),
                     ("_rF2Operation", () => GameEntrance._getRf2Data(helper), GameEntrance._rF2OperationDispose),
                     ("_dirtRallyGatDataPacket1", () => GameEntrance._getDirtrally1(helper), GameEntrance._dirtrally1Dispose),

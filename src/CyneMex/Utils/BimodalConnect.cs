@@ -33,13 +33,13 @@ namespace CyneMex.Utils
             while (!GetUsb)
             {
                 path.Clear();
-                var c = HidDevices.Enumerate().ToList();
+                var devices = HidDevices.Enumerate().ToList();
                 //获取了所有能枚举到的hid设备。再从列表里ge新建了方向盘的手持描述符路径：device_path  
-                for (int i = 0; i < c.Count; i++)
+                for (int i = 0; i < devices.Count; i++)
                 {
-                    if (c[i].Attributes.VendorId == 1155 && c[i].Attributes.ProductId == 22352)
+                    if (devices[i].Attributes.VendorId == 1155 && devices[i].Attributes.ProductId == 22352)
                     {
-                        path.Add(c[i].DevicePath);
+                        path.Add(devices[i].DevicePath);
                     }
                 }
 

@@ -43,12 +43,10 @@ namespace CyneMex.Utils
             Dic_HidDevice.Clear();
             // 13588 is 0x3514 and 7 is 0x0007, the same pair that Init compares as hex strings to
             // set WheelType.
-            var vid = new int[1] { 13588 };
-            var pid = new int[1] { 7 };
             _connect = new BimodalConnect
             {
-                vid = vid,
-                pid = pid
+                vid = new int[1] { 13588 },
+                pid = new int[1] { 7 }
             };
 
             _logger.Info($"初始化方向盘USBConnect,vid:{_connect.vid},pid:{_connect.pid}");
@@ -114,10 +112,8 @@ namespace CyneMex.Utils
         public void ReBuild()
         {
             _connect.GetUsb = false;
-            var vid = new int[1] { 13588 };
-            var pid = new int[1] { 7 };
-            _connect.vid = vid;
-            _connect.pid = pid;
+            _connect.vid = new int[1] { 13588 };
+            _connect.pid = new int[1] { 7 };
             _logger.Info($" 重新初始化USBConnect,vid:{_connect.vid},pid:{_connect.pid}");
             _connect.UsbConnect();
         }
@@ -338,8 +334,7 @@ namespace CyneMex.Utils
             string hex = string.Empty;
             foreach (Byte b in bytes)
             {
-                Char c = (Char)b;
-                hex += Convert.ToString((int)c, 16); //将Unicode字符转成16进制数 
+                hex += Convert.ToString(b, 16); //将Unicode字符转成16进制数 
             }
             return hex.ToUpper();
         }
@@ -361,8 +356,6 @@ namespace CyneMex.Utils
                 // closed.
                 if (hidDevice != null && hidDevice.IsOpen)
                 {
-                    var byteLength = BitConverter.GetBytes((short)message.Length); //长度,新增
-
                     var senddata = hidDevice.CreateReport();
                     // Every command goes out as output report id 2 on the col02 interface. The
                     // write gives up after 1000 ms.

@@ -107,15 +107,13 @@ namespace GameTelemetering.DeviceHelpers
         #region ctor
         private USBConnectHelper()
         {
-            USBConnectHelper uSBConnectHelper = this;
             // The three vid/pid pairs are matched by index. 13588 equals 0x3514, and the pids 3, 5
             // and 9 are the product IDs 0x0003, 0x0005 and 0x0009 that Init checks.
-            USBConnect obj = new USBConnect
+            _connect = new USBConnect
             {
                 vid = new int[3] { 13588, 13588, 13588 },
                 pid = new int[3] { 3, 5, 9 }
             };
-            uSBConnectHelper._connect = obj;
             _logger.Info($"初始化USBConnect,vid:{_connect.vid},pid:{_connect.pid}");
             _connect.UsbConnect("踏板");
 

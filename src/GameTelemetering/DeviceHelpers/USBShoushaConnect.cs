@@ -91,7 +91,7 @@ namespace GameTelemetering.DeviceHelpers
                     try
                     {
                         _connect._hidDeviceMain.Inserted += _hidDeviceMain_Inserted;
-                        _connect._hidDeviceMain.Removed += new HidLibrary.RemovedEventHandler(_hidDeviceMain_Removed);
+                        _connect._hidDeviceMain.Removed += _hidDeviceMain_Removed;
                         _connect._hidDeviceMain.MonitorDeviceEvents = true;
                         hidDevice = _connect._hidDeviceMain;
                         _connect.AddEvent = true;
@@ -141,11 +141,11 @@ namespace GameTelemetering.DeviceHelpers
                 hidDevice.ReadReport(callback);
                 _logger.Info("Hid Input Report Callback Started.");
             }
-            catch (Exception asd)
+            catch (Exception ex)
             {
-                Console.WriteLine(asd.Message);
+                Console.WriteLine(ex.Message);
                 _logger.Error("_connect._hidDeviceMain.ReadReport error");
-                _logger.Error(asd);
+                _logger.Error(ex);
             }
 
         }

@@ -31,7 +31,7 @@ namespace GameTelemetering.DeviceHelpers
         public List<string> Pathes => _connect.path;
         public event InsertedEventHandler Inserted;
         public event RemovedEventHandler Removed;
-        private byte[] Sendbytr;
+        private byte[] lastSentMessage;
         private bool bl_IsStopThread;
         private System.Threading.Thread sendThread;
 
@@ -104,7 +104,7 @@ namespace GameTelemetering.DeviceHelpers
                         {
                             _logger.Info("支架注册事件");
                             item.Inserted += _hidDeviceMain_Inserted;
-                            item.Removed += new HidLibrary.RemovedEventHandler(_hidDeviceMain_Removed);
+                            item.Removed += _hidDeviceMain_Removed;
                             item.MonitorDeviceEvents = true;
                             hidDevice = item;
                             _connect.AddEvent = true;
@@ -155,11 +155,11 @@ namespace GameTelemetering.DeviceHelpers
                 hidDevice.ReadReport(callback);
                 _logger.Info("Hid Input Report Callback Started.");
             }
-            catch (Exception asd)
+            catch (Exception ex)
             {
-                Console.WriteLine(asd.Message);
+                Console.WriteLine(ex.Message);
                 _logger.Error("_connect._hidDeviceMain.ReadReport error");
-                _logger.Error(asd);
+                _logger.Error(ex);
             }
 
         }
@@ -178,11 +178,11 @@ namespace GameTelemetering.DeviceHelpers
                 hidDeviceRead.ReadReport(callback);
                 _logger.Info("Hid Input Report Callback Started.");
             }
-            catch (Exception asd)
+            catch (Exception ex)
             {
-                Console.WriteLine(asd.Message);
+                Console.WriteLine(ex.Message);
                 _logger.Error("_connect._hidDeviceMain.ReadReport error");
-                _logger.Error(asd);
+                _logger.Error(ex);
             }
 
         }
@@ -218,9 +218,9 @@ namespace GameTelemetering.DeviceHelpers
                     }
                     // This is a reference check. Passing the same array instance twice in a row
                     // sends only once. A new array with equal bytes is always sent.
-                    if (message != Sendbytr)
+                    if (message != lastSentMessage)
                     {
-                        Sendbytr = message;
+                        lastSentMessage = message;
                         HidReport DataRep = hidDevice.CreateReport();
                         DataRep.ReportId = 0x01;
                         DataRep.Data = message;
@@ -242,7 +242,7 @@ namespace GameTelemetering.DeviceHelpers
         /// </summary>
         private void SendMessageTHread()
         {
-            byte[] sendflag = null;
+            byte[] lastSentValue = null;
             while (!bl_IsStopThread)
             {
                 try
@@ -255,9 +255,9 @@ namespace GameTelemetering.DeviceHelpers
                         {
                             // A value that is the same instance as the last one written is
                             // skipped, but its entry is still removed below.
-                            if (item.Value != sendflag)
+                            if (item.Value != lastSentValue)
                             {
-                                sendflag = item.Value;
+                                lastSentValue = item.Value;
                                 HidReport DataRep = hidDevice.CreateReport();
                                 DataRep.ReportId = 0x01;
                                 DataRep.Data = item.Value;
