@@ -101,9 +101,7 @@ namespace GameTelemetering.GameLogic.AC
                             // so the level is 2. On a tie, the entry the dictionary enumerates
                             // first wins.
                             KeyValuePair<int, double> keyValuePair = lut.OrderBy(i => Math.Abs(sharedMedel.AidSettings.Tc - i.Value)).First();
-                            int? level = keyValuePair.Key + 1;
-
-                            pluginDateModel.TCLevel = float.Parse(level.ToString());
+                            pluginDateModel.TCLevel = keyValuePair.Key + 1;
                         }
 
 
@@ -115,9 +113,7 @@ namespace GameTelemetering.GameLogic.AC
                         else
                         {
                             KeyValuePair<int, double> keyValuePair = lutABS.OrderBy(i => Math.Abs(sharedMedel.AidSettings.Abs - i.Value)).First();
-                            int? level = keyValuePair.Key + 1;
-
-                            pluginDateModel.ABSLevel = float.Parse(level.ToString());
+                            pluginDateModel.ABSLevel = keyValuePair.Key + 1;
                         }
 
                     }
@@ -210,23 +206,23 @@ namespace GameTelemetering.GameLogic.AC
 
                                 // A null provider means the current culture, which is harmless
                                 // here because the pattern holds only digits and escaped colons.
-                                TimeSpan atimeSpan = TimeSpan.ParseExact(e.Graphics.LastTime, "m\\:ss\\:fff", null);
-                                double adouble = atimeSpan.TotalMilliseconds;
-                                sharedMedel.LapTimePreviousSelf = float.Parse(adouble.ToString(), new CultureInfo("en-US"));
+                                TimeSpan lastLap = TimeSpan.ParseExact(e.Graphics.LastTime, "m\\:ss\\:fff", null);
+                                double lastLapMilliseconds = lastLap.TotalMilliseconds;
+                                sharedMedel.LapTimePreviousSelf = float.Parse(lastLapMilliseconds.ToString(), new CultureInfo("en-US"));
                             }
                             else if (e.Graphics.LastTime.Split(':')[0].Length == 2)
                             {
 
-                                TimeSpan btimeSpan = TimeSpan.ParseExact(e.Graphics.LastTime, "mm\\:ss\\:fff", null);
-                                double bdouble = btimeSpan.TotalMilliseconds;
-                                sharedMedel.LapTimePreviousSelf = float.Parse(bdouble.ToString(), new CultureInfo("en-US"));
+                                TimeSpan lastLap = TimeSpan.ParseExact(e.Graphics.LastTime, "mm\\:ss\\:fff", null);
+                                double lastLapMilliseconds = lastLap.TotalMilliseconds;
+                                sharedMedel.LapTimePreviousSelf = float.Parse(lastLapMilliseconds.ToString(), new CultureInfo("en-US"));
                             }
                             else if (e.Graphics.LastTime.Split(':')[0].Length == 3)
                             {
 
-                                TimeSpan ctimeSpan = TimeSpan.ParseExact(e.Graphics.LastTime, "mmm\\:ss\\:fff", null);
-                                double cdouble = ctimeSpan.TotalMilliseconds;
-                                sharedMedel.LapTimePreviousSelf = float.Parse(cdouble.ToString(), new CultureInfo("en-US"));
+                                TimeSpan lastLap = TimeSpan.ParseExact(e.Graphics.LastTime, "mmm\\:ss\\:fff", null);
+                                double lastLapMilliseconds = lastLap.TotalMilliseconds;
+                                sharedMedel.LapTimePreviousSelf = float.Parse(lastLapMilliseconds.ToString(), new CultureInfo("en-US"));
                             }
                         }
                         catch (Exception)

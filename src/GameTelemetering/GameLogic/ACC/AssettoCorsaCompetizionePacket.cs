@@ -28,7 +28,7 @@ namespace GameTelemetering.GameLogic.ACC
 		private Thread thread = null;
 		private bool bl_ABSTCThread = false;
 		private AC_STATUS aC_STATUS;
-		private bool bl_isTopsBrakeRadi = false;
+		private bool bl_isStopBrakeBias = false;
 		private float db_brake;
 		private ACC_FLAG flags;
         #region 变量赋值
@@ -65,8 +65,8 @@ namespace GameTelemetering.GameLogic.ACC
 			ac.Start();
 
 			// Cleared so the brake bias loop runs again when StartGet follows a StopGet.
-			bl_isTopsBrakeRadi = false;
-			thread = new Thread(OnACCBrakeBari);
+			bl_isStopBrakeBias = false;
+			thread = new Thread(OnACCBrakeBias);
 			// As a background thread, it does not keep the process alive after the forms close.
 			thread.IsBackground = true;
 			thread.Start();
@@ -75,10 +75,10 @@ namespace GameTelemetering.GameLogic.ACC
 		/// <summary>
 		/// ACC刹车偏差
 		/// </summary>
-		private void OnACCBrakeBari()
+		private void OnACCBrakeBias()
 		{
 			LoadFile(Directory.GetCurrentDirectory() + @"\LookupTables\" + @"AssettoCorsaCompetizione.BrakeBiasCorrection.json");
-			while (!bl_isTopsBrakeRadi)
+			while (!bl_isStopBrakeBias)
 			{
 				if (CarName.Length > 0 && db_brake !=0)
 				{
@@ -136,7 +136,7 @@ namespace GameTelemetering.GameLogic.ACC
 		public void StopGet()
 		{
 			// The flag is set before anything else so the brake bias loop ends on its next pass.
-			bl_isTopsBrakeRadi = true;
+			bl_isStopBrakeBias = true;
 			_logger.Trace("停止AssettoCorsa");
 			ac.PhysicsUpdated -= ac_PhysicsUpdated;
 			ac.GraphicsUpdated -= ac_GraphicsUpdated;

@@ -295,8 +295,8 @@ namespace GameTelemetering.GameLogic.AS2
                 // A new view stream is opened for every read and disposed afterwards. No lock or
                 // sequence check is taken, so fields in one snapshot can come from different game
                 // updates.
-                var accessor2 = memoryMappedFile.CreateViewStream();
-                var br = new System.IO.BinaryReader(accessor2);
+                var viewStream = memoryMappedFile.CreateViewStream();
+                var br = new System.IO.BinaryReader(viewStream);
                 _buffer = br.ReadBytes(Marshal.SizeOf(typeof(T)));
                 // The buffer is pinned so the GC cannot move it while PtrToStructure copies from
                 // its address. The handle is freed straight after the copy.
@@ -305,7 +305,7 @@ namespace GameTelemetering.GameLogic.AS2
                     handle.AddrOfPinnedObject(), typeof(T));
                 handle.Free();
                 mappedData = temp;
-                accessor2.Dispose();
+                viewStream.Dispose();
                 br.Dispose();
                 return true;
             }
@@ -771,18 +771,18 @@ namespace GameTelemetering.GameLogic.AS2
                 // Convert.ToInt32 rounds the float milliseconds to the nearest integer. Only the
                 // minutes component is shown, so 92345 ms gives "01:32:345" and a time of 65
                 // minutes would show "05".
-                var ts = TimeSpanFromMilliseconds(Convert.ToInt32(_sharedMedel.LapTimeCurrentSelf, new CultureInfo("en-US")));
+                var currentLap = TimeSpanFromMilliseconds(Convert.ToInt32(_sharedMedel.LapTimeCurrentSelf, new CultureInfo("en-US")));
 
-                pluginDateModel.CurrentLaptime = $"{ts.Minutes.ToString().PadLeft(2, '0')}:{ts.Seconds.ToString().PadLeft(2, '0')}:{ts.Milliseconds.ToString().PadLeft(3, '0')}";
+                pluginDateModel.CurrentLaptime = $"{currentLap.Minutes.ToString().PadLeft(2, '0')}:{currentLap.Seconds.ToString().PadLeft(2, '0')}:{currentLap.Milliseconds.ToString().PadLeft(3, '0')}";
 
-                var ts1 = TimeSpanFromMilliseconds(Convert.ToInt32(_sharedMedel.LapTimePreviousSelf, new CultureInfo("en-US")));
+                var lastLap = TimeSpanFromMilliseconds(Convert.ToInt32(_sharedMedel.LapTimePreviousSelf, new CultureInfo("en-US")));
                 // Math.Abs on each component makes a negative time print without a sign, e.g.
                 // -1500 ms gives "00:01:500".
-                pluginDateModel.LastLapTime = $"{Math.Abs(ts1.Minutes).ToString().PadLeft(2, '0')}:{Math.Abs(ts1.Seconds).ToString().PadLeft(2, '0')}:{Math.Abs(ts1.Milliseconds).ToString().PadLeft(3, '0')}";
+                pluginDateModel.LastLapTime = $"{Math.Abs(lastLap.Minutes).ToString().PadLeft(2, '0')}:{Math.Abs(lastLap.Seconds).ToString().PadLeft(2, '0')}:{Math.Abs(lastLap.Milliseconds).ToString().PadLeft(3, '0')}";
 
 
-                var ts2 = TimeSpanFromMilliseconds(Convert.ToInt32(_sharedMedel.LapTimeBestSelf, new CultureInfo("en-US")));
-                pluginDateModel.BestLapTime = $"{Math.Abs(ts2.Minutes).ToString().PadLeft(2, '0')}:{Math.Abs(ts2.Seconds).ToString().PadLeft(2, '0')}:{Math.Abs(ts2.Milliseconds).ToString().PadLeft(3, '0')}";
+                var bestLap = TimeSpanFromMilliseconds(Convert.ToInt32(_sharedMedel.LapTimeBestSelf, new CultureInfo("en-US")));
+                pluginDateModel.BestLapTime = $"{Math.Abs(bestLap.Minutes).ToString().PadLeft(2, '0')}:{Math.Abs(bestLap.Seconds).ToString().PadLeft(2, '0')}:{Math.Abs(bestLap.Milliseconds).ToString().PadLeft(3, '0')}";
 
                 pluginDateModel.fuelRemaining = _sharedMedel.fuelRemainingLaps;
                 pluginDateModel.LapSpeedDifference = automoblistaData.mPersonalFastestLapTime.ToString("0.00", new CultureInfo("en-US"));

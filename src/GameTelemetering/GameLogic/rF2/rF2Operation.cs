@@ -361,20 +361,20 @@ namespace GameTelemetering.GameLogic.rF2
                   							// milliseconds to three, e.g. 1 min 5 s 7 ms becomes
                   							// "01:05:007". TimeSpan.Minutes excludes hours, so an
                   							// hour-long value starts again at 00.
-                  							TimeSpan timeSpan = TimeTools.TimeSpanFromMilliseconds(Convert.ToInt32(modle.LapTimePreviousSelf.ToString("0", new CultureInfo("en-US"))));
-                  							pluginDateModel.LastLapTime = timeSpan.Minutes.ToString().PadLeft(2, '0') + ":" + timeSpan.Seconds.ToString().PadLeft(2, '0') + ":" + timeSpan.Milliseconds.ToString().PadLeft(3, '0');
+                  							TimeSpan lastLap = TimeTools.TimeSpanFromMilliseconds(Convert.ToInt32(modle.LapTimePreviousSelf.ToString("0", new CultureInfo("en-US"))));
+                  							pluginDateModel.LastLapTime = lastLap.Minutes.ToString().PadLeft(2, '0') + ":" + lastLap.Seconds.ToString().PadLeft(2, '0') + ":" + lastLap.Milliseconds.ToString().PadLeft(3, '0');
 
                   							pluginDateModel.GamePaused = ShareMedelData.SharedMedel.GamePaused;
-                  							TimeSpan timeSpan1 = TimeTools.TimeSpanFromMilliseconds(modle.LapTimeCurrentSelf);
+                  							TimeSpan currentLap = TimeTools.TimeSpanFromMilliseconds(modle.LapTimeCurrentSelf);
                   							// The current lap string changes only when the
                   							// millisecond part has moved and the engine is
                   							// turning; otherwise the display keeps the last
                   							// string.
-                  							if (sumData != timeSpan1.Milliseconds && modle.EngineRps > 0.0f)
+                  							if (sumData != currentLap.Milliseconds && modle.EngineRps > 0.0f)
                   							{
-                  								sumData = timeSpan1.Milliseconds;
-                  								var ddddscc = (timeSpan1.Milliseconds+sumDatasj).ToString().PadLeft(3, '0');
-                  								pluginDateModel.CurrentLaptime = timeSpan1.Minutes.ToString().PadLeft(2, '0') + ":" + timeSpan1.Seconds.ToString().PadLeft(2, '0') + ":" + ddddscc.Substring(0, 3);
+                  								sumData = currentLap.Milliseconds;
+                  								var millisecondsText = (currentLap.Milliseconds+sumDatasj).ToString().PadLeft(3, '0');
+                  								pluginDateModel.CurrentLaptime = currentLap.Minutes.ToString().PadLeft(2, '0') + ":" + currentLap.Seconds.ToString().PadLeft(2, '0') + ":" + millisecondsText.Substring(0, 3);
 
 
                   							}
@@ -443,43 +443,41 @@ namespace GameTelemetering.GameLogic.rF2
 							  rFactor2Data.rF2VehicleScoring playerScoring = GetPlayerScoring(ref scoring);
 							  int vId = playerScoring.mID;
 							  rFactor2Data.rF2VehicleTelemetry vehicleTelemetry = default(rFactor2Data.rF2VehicleTelemetry);
-							   int num5 = -1;
+							   int telemetryIndex = -1;
 							  if (vehicleIDToTelemetryIndex.ContainsKey(vId))
 							  {
-									num5 = vehicleIDToTelemetryIndex[vId];
-									vehicleTelemetry = telemetry.mVehicles[num5];
+									telemetryIndex = vehicleIDToTelemetryIndex[vId];
+									vehicleTelemetry = telemetry.mVehicles[telemetryIndex];
 							  }
 							  for (int j = 0; j < extended.mSessionTransitionCapture.mNumScoringVehicles; j++)
 							  {
 								rFactor2Data.rF2VehScoringCapture rF2VehScoringCapture = extended.mSessionTransitionCapture.mScoringVehicles[j];
 								  _ = rF2VehScoringCapture.mIsPlayer;
 							  }
-							  num5.ToString();
-							  double num8 = Math.Sqrt(ShareMedelData.SharedMedel.Player.LocalVelocity.X * ShareMedelData.SharedMedel.Player.LocalVelocity.X + ShareMedelData.SharedMedel.Player.LocalVelocity.Y * ShareMedelData.SharedMedel.Player.LocalVelocity.Y + ShareMedelData.SharedMedel.Player.LocalVelocity.Z * ShareMedelData.SharedMedel.Player.LocalVelocity.Z);
-							  ShareMedelData.SharedMedel.CarSpeed = float.Parse(num8.ToString("0", new CultureInfo("en-US")));
-								double gasInput = vehicleTelemetry.mFilteredBrake;
-							  double num10 = vehicleTelemetry.mFilteredThrottle;
+							  double sharedSpeed = Math.Sqrt(ShareMedelData.SharedMedel.Player.LocalVelocity.X * ShareMedelData.SharedMedel.Player.LocalVelocity.X + ShareMedelData.SharedMedel.Player.LocalVelocity.Y * ShareMedelData.SharedMedel.Player.LocalVelocity.Y + ShareMedelData.SharedMedel.Player.LocalVelocity.Z * ShareMedelData.SharedMedel.Player.LocalVelocity.Z);
+							  ShareMedelData.SharedMedel.CarSpeed = float.Parse(sharedSpeed.ToString("0", new CultureInfo("en-US")));
+							  double filteredThrottle = vehicleTelemetry.mFilteredThrottle;
 								double mUnfilteredThrottle = vehicleTelemetry.mUnfilteredThrottle;
 								byte speedLimiter = vehicleTelemetry.mSpeedLimiter;
-							  double num12 = vehicleTelemetry.mFilteredBrake;
+							  double filteredBrake = vehicleTelemetry.mFilteredBrake;
 								double mUnfilteredBrake = vehicleTelemetry.mUnfilteredBrake;
-								double num14 = Math.Sqrt(vehicleTelemetry.mLocalVel.x * vehicleTelemetry.mLocalVel.x + vehicleTelemetry.mLocalVel.y * vehicleTelemetry.mLocalVel.y + vehicleTelemetry.mLocalVel.z * vehicleTelemetry.mLocalVel.z);
+								double speed = Math.Sqrt(vehicleTelemetry.mLocalVel.x * vehicleTelemetry.mLocalVel.x + vehicleTelemetry.mLocalVel.y * vehicleTelemetry.mLocalVel.y + vehicleTelemetry.mLocalVel.z * vehicleTelemetry.mLocalVel.z);
 							  rFactor2Data.rF2Wheel[] mWheels = vehicleTelemetry.mWheels;
 							  // Scales the speed magnitude by about 3.6, e.g. 10 becomes roughly
 							  // 36. The 20 threshold in the lock check below is compared against
 							  // this scaled value.
-							  num14 *= 3.5999999046325684;
-								pluginDateModel.Speed = num14.ToString("0", new CultureInfo("en-US"));
+							  speed *= 3.6f;
+								pluginDateModel.Speed = speed.ToString("0", new CultureInfo("en-US"));
 								CyneMexTool.MSGActionDel.SetRegionMSG(pluginDateModel);
-							  ShareMedelData.SharedMedel.CarSpeed = Convert.ToSingle(num14);
-								Console.WriteLine("TC:gasRAW:" + mUnfilteredThrottle.ToString()+",gas:"+ num10.ToString());
+							  ShareMedelData.SharedMedel.CarSpeed = Convert.ToSingle(speed);
+								Console.WriteLine("TC:gasRAW:" + mUnfilteredThrottle.ToString()+",gas:"+ filteredThrottle.ToString());
 							
 					// TC is evaluated only when both throttle values are below full. At full
 					// throttle no TC message goes out and the last state stands. Example: raw 0.8
 					// against filtered 0.6 with the limiter off sends true.
-					if (num10 < 1&&mUnfilteredThrottle < 1){
+					if (filteredThrottle < 1&&mUnfilteredThrottle < 1){
 						// TCisON cycles 1, 2, 0 and then repeats.
-						if (mUnfilteredThrottle - num10 > 0 && speedLimiter == 0) { _helper.SendDataByType("TC", true); TCisON++; if(TCisON > 2) { TCisON = 0;  }} 
+						if (mUnfilteredThrottle - filteredThrottle > 0 && speedLimiter == 0) { _helper.SendDataByType("TC", true); TCisON++; if(TCisON > 2) { TCisON = 0;  }} 
 						else { _helper.SendDataByType("TC", false); }
 					}
 					  
@@ -488,41 +486,39 @@ namespace GameTelemetering.GameLogic.rF2
 					  // sleep, so the loop runs again at once.
 					  if (mWheels == null) { continue; }
 
-					  _logger.Trace("当前车速： " + num14.ToString() + ",当前转数：" + mWheels[0].mRotation.ToString() + "," + mWheels[1].mRotation.ToString() + "," + mWheels[2].mRotation.ToString() + "," + mWheels[3].mRotation.ToString());
-					  _logger.Trace("当前车速： " + num14.ToString() + ",当前弧度：" + mWheels[0].mCamber.ToString() + "," + mWheels[1].mCamber.ToString() + "," + mWheels[2].mCamber.ToString() + "," + mWheels[3].mCamber.ToString());
+					  _logger.Trace("当前车速： " + speed.ToString() + ",当前转数：" + mWheels[0].mRotation.ToString() + "," + mWheels[1].mRotation.ToString() + "," + mWheels[2].mRotation.ToString() + "," + mWheels[3].mRotation.ToString());
+					  _logger.Trace("当前车速： " + speed.ToString() + ",当前弧度：" + mWheels[0].mCamber.ToString() + "," + mWheels[1].mCamber.ToString() + "," + mWheels[2].mCamber.ToString() + "," + mWheels[3].mCamber.ToString());
 
-					   double mRotation = mWheels[0].mRotation;
-					    double doubleLockDif = MyLockDiffRF2;
 
 						// Lock is signalled above speed 20 when any single wheel turns slower than
 						// MyLockDiffRF2, even if the others spin freely. At exactly 20, with every
 						// wheel at or below the threshold, neither branch runs, so no message is
 						// sent and the device keeps its previous state.
-						if (num14 > 20.0 && (Math.Abs(mWheels[0].mRotation) < MyLockDiffRF2 || Math.Abs(mWheels[1].mRotation) < MyLockDiffRF2 || Math.Abs(mWheels[2].mRotation) < MyLockDiffRF2 || Math.Abs(mWheels[3].mRotation) < MyLockDiffRF2))
+						if (speed > 20.0 && (Math.Abs(mWheels[0].mRotation) < MyLockDiffRF2 || Math.Abs(mWheels[1].mRotation) < MyLockDiffRF2 || Math.Abs(mWheels[2].mRotation) < MyLockDiffRF2 || Math.Abs(mWheels[3].mRotation) < MyLockDiffRF2))
 								{
 									_logger.Trace("执行lock：1 ");
 									_helper.SendDataByType("lock", true);
 								}
-						else if (num14 < 20.0 || Math.Abs(mWheels[0].mRotation) > MyLockDiffRF2 || Math.Abs(mWheels[1].mRotation) > MyLockDiffRF2 || Math.Abs(mWheels[2].mRotation) > MyLockDiffRF2 || Math.Abs(mWheels[3].mRotation) > MyLockDiffRF2)
+						else if (speed < 20.0 || Math.Abs(mWheels[0].mRotation) > MyLockDiffRF2 || Math.Abs(mWheels[1].mRotation) > MyLockDiffRF2 || Math.Abs(mWheels[2].mRotation) > MyLockDiffRF2 || Math.Abs(mWheels[3].mRotation) > MyLockDiffRF2)
 						  {  _helper.SendDataByType("lock", false);
 							  _logger.Trace("执行lock：0 ");
 						  }
 						 
 						 
-						 if (num12 < 1.0 && mUnfilteredBrake < 1.0 && mUnfilteredBrake - num12 > 0.0)
+						 if (filteredBrake < 1.0 && mUnfilteredBrake < 1.0 && mUnfilteredBrake - filteredBrake > 0.0)
 						{
-							 Console.WriteLine("absqidong " + num12.ToString());
+							 Console.WriteLine("absqidong " + filteredBrake.ToString());
 						}
 						
 						if (vehicleTelemetry.mOri != null)
 						{
-							double num15 = Math.Atan2(-vehicleTelemetry.mOri[1].z, Math.Sqrt(vehicleTelemetry.mOri[0].z * vehicleTelemetry.mOri[0].z + vehicleTelemetry.mOri[2].z * vehicleTelemetry.mOri[2].z));
-							double num16 = Math.Atan2(vehicleTelemetry.mOri[1].x, Math.Sqrt(vehicleTelemetry.mOri[0].x * vehicleTelemetry.mOri[0].x + vehicleTelemetry.mOri[2].x * vehicleTelemetry.mOri[2].x));
-							double num17 = vehicleTelemetry.mElapsedTime - scoring.mScoringInfo.mCurrentET;
-							if (num17 > 0.0)
+							double pitch = Math.Atan2(-vehicleTelemetry.mOri[RowY].z, Math.Sqrt(vehicleTelemetry.mOri[RowX].z * vehicleTelemetry.mOri[RowX].z + vehicleTelemetry.mOri[RowZ].z * vehicleTelemetry.mOri[RowZ].z));
+							double roll = Math.Atan2(vehicleTelemetry.mOri[RowY].x, Math.Sqrt(vehicleTelemetry.mOri[RowX].x * vehicleTelemetry.mOri[RowX].x + vehicleTelemetry.mOri[RowZ].x * vehicleTelemetry.mOri[RowZ].x));
+							double timeSinceScoring = vehicleTelemetry.mElapsedTime - scoring.mScoringInfo.mCurrentET;
+							if (timeSinceScoring > 0.0)
 							{
-								double num18 = playerScoring.mLocalAccel.z * num17;
-								double num19 = playerScoring.mLocalVel.z + num18;
+								double velocityChangeZ = playerScoring.mLocalAccel.z * timeSinceScoring;
+								double extrapolatedVelocityZ = playerScoring.mLocalVel.z + velocityChangeZ;
 							}
 						}
                         ProcessKeys();
@@ -649,15 +645,15 @@ namespace GameTelemetering.GameLogic.rF2
                 stopwatch.Stop();
                 // Multiplying before dividing keeps sub-tick precision, e.g. 25,000 ticks at a
                 // frequency of 10,000,000 gives 2,500 microseconds.
-                long num = stopwatch.ElapsedTicks * 1000000 / Stopwatch.Frequency;
-                delayAccMicroseconds += num;
+                long elapsedMicroseconds = stopwatch.ElapsedTicks * 1000000 / Stopwatch.Frequency;
+                delayAccMicroseconds += elapsedMicroseconds;
                 numDelayUpdates++;
                 // Keeps the average below from dividing by zero if the counter ever wraps back to
                 // 0.
                 if (numDelayUpdates == 0L)
                 {
                     numDelayUpdates = 1L;
-                    delayAccMicroseconds = num;
+                    delayAccMicroseconds = elapsedMicroseconds;
                 }
                 avgDelayMicroseconds = (float)delayAccMicroseconds / (float)numDelayUpdates;
             }

@@ -179,9 +179,7 @@ namespace GameTelemetering.GameLogic.WRC.WRC10
             var x = Vector3.Dot(worldVelocity, Left);
             var y = Vector3.Dot(worldVelocity, Up);
             var z = Vector3.Dot(worldVelocity, Forward);
-            var yTmp = y;
-            var zTmp = z;
-            return new Vector3(x, yTmp, zTmp);
+            return new Vector3(x, y, z);
         }
     }
 
