@@ -174,8 +174,7 @@ namespace GameTelemetering.GameLogic.AC
         /// </summary>
         protected TimeSpan TimeSpanFromMilliseconds(int milliseconds)
         {
-            var timeSpan = TimeSpan.MaxValue;
-            if (milliseconds > timeSpan.TotalMilliseconds)
+            if (milliseconds > TimeSpan.MaxValue.TotalMilliseconds)
             {
                 return TimeSpan.MaxValue;
             }

@@ -193,7 +193,7 @@ namespace GameTelemetering.GameLogic.ACC
 		}
 		protected TimeSpan TimeSpanFromMilliseconds(int milliseconds)
 		{
-			if ((double)milliseconds > TimeSpan.MaxValue.TotalMilliseconds)
+			if (milliseconds > TimeSpan.MaxValue.TotalMilliseconds)
 			{
 				return TimeSpan.MaxValue;
 			}

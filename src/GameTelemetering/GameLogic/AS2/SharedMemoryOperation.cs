@@ -840,9 +840,7 @@ namespace GameTelemetering.GameLogic.AS2
         /// </summary>
         protected TimeSpan TimeSpanFromMilliseconds(int milliseconds)
         {
-            double ms = milliseconds;
-            TimeSpan timeSpan = TimeSpan.MaxValue;
-            if (ms > timeSpan.TotalMilliseconds)
+            if (milliseconds > TimeSpan.MaxValue.TotalMilliseconds)
             {
                 return TimeSpan.MaxValue;
             }
