@@ -573,8 +573,7 @@ namespace GameTelemetering.GameLogic.DirtRally2
         /// to TimeSpan.MaxValue instead. NaN is not caught by this test.
         /// </summary>
         protected TimeSpan TimeSpanFromMilliseconds(float milliseconds) {
-            var dlg = milliseconds;
-            if (dlg > TimeSpan.MaxValue.TotalMilliseconds) {
+            if (milliseconds > TimeSpan.MaxValue.TotalMilliseconds) {
 
                 return TimeSpan.MaxValue;
 

@@ -21,7 +21,7 @@ namespace GameTelemetering.GameLogic.F1
         public T Data;
     }
 
-    public class F1XXXTelemetryReaderBase<TTelemetryContainer, TPacketHeader> where TTelemetryContainer : ICMFIXXXTelemetryContainer
+    public class F1XXXTelemetryReaderBase<TTelemetryContainer, TPacketHeader> where TTelemetryContainer : ICMF1XXXTelemetryContainer
     {
         /// <summary>
         /// Skips the header plus the four-byte event code and decodes the rest as T. The result is

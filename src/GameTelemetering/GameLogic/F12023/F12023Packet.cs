@@ -581,8 +581,7 @@ namespace GameTelemetering.GameLogic.F12023
         /// </summary>
         protected TimeSpan TimeSpanFromMilliseconds(int milliseconds)
         {
-            double timeSpanMax = TimeSpan.MaxValue.TotalMilliseconds;
-            if (milliseconds > timeSpanMax)
+            if (milliseconds > TimeSpan.MaxValue.TotalMilliseconds)
                 return TimeSpan.MaxValue;
 
             return TimeSpan.FromMilliseconds(milliseconds);

@@ -524,12 +524,12 @@ namespace GameTelemetering.GameLogic.ForzaHorizon5
                 pluginDateModel.TireWearRightBack = shareMedelData.TireWear.RearRight.ToString();
            
                 pluginDateModel.fuelRemaining = shareMedelData.FuelLeft;
-                TimeSpan timeSpan = TimeSpan.FromSeconds( shareMedelData.LapTimePreviousSelf);
+                TimeSpan lastLap = TimeSpan.FromSeconds( shareMedelData.LapTimePreviousSelf);
                 // Shows minutes, seconds and milliseconds, so 83.456 s becomes "01:23:456". Hours
                 // are dropped, so 3700 s becomes "01:40:000".
-                pluginDateModel.LastLapTime = timeSpan.Minutes.ToString().PadLeft(2, '0') + ":" + timeSpan.Seconds.ToString().PadLeft(2, '0') + ":" + timeSpan.Milliseconds.ToString().PadLeft(3, '0');
-                TimeSpan timeSpan1 = TimeSpan.FromSeconds(shareMedelData.LapTimeCurrentSelf);
-                pluginDateModel.CurrentLaptime = timeSpan1.Minutes.ToString().PadLeft(2, '0') + ":" + timeSpan1.Seconds.ToString().PadLeft(2, '0') + ":" + timeSpan1.Milliseconds.ToString().PadLeft(3, '0');
+                pluginDateModel.LastLapTime = lastLap.Minutes.ToString().PadLeft(2, '0') + ":" + lastLap.Seconds.ToString().PadLeft(2, '0') + ":" + lastLap.Milliseconds.ToString().PadLeft(3, '0');
+                TimeSpan currentLap = TimeSpan.FromSeconds(shareMedelData.LapTimeCurrentSelf);
+                pluginDateModel.CurrentLaptime = currentLap.Minutes.ToString().PadLeft(2, '0') + ":" + currentLap.Seconds.ToString().PadLeft(2, '0') + ":" + currentLap.Milliseconds.ToString().PadLeft(3, '0');
                 pluginDateModel.Speed = shareMedelData.CarSpeed.ToString("0");
                 pluginDateModel.GamePaused = shareMedelData.GamePaused;
 

@@ -86,12 +86,12 @@ namespace GameTelemetering.GameLogic.Kartkraft
                 if (receivingUdpClient.Available > 0)
                 {
                     //判断是否有数据传进来
-                    var tempbuff = receivingUdpClient.Receive(ref RemoteIpEndPoint);
-                    var buffer5 = new ByteBuffer(tempbuff);
+                    var datagram = receivingUdpClient.Receive(ref RemoteIpEndPoint);
+                    var byteBuffer = new ByteBuffer(datagram);
                     // Datagrams without the frame identifier are dropped without parsing.
-                    if (Frame.FrameBufferHasIdentifier(buffer5))
+                    if (Frame.FrameBufferHasIdentifier(byteBuffer))
                     {
-                        var frame = Frame.GetRootAsFrame(buffer5);
+                        var frame = Frame.GetRootAsFrame(byteBuffer);
 
                         TelemetryDataAnalysis(frame);
                     }

@@ -472,8 +472,7 @@ namespace GameTelemetering.GameLogic.F1.F12021
         /// </summary>
         protected TimeSpan TimeSpanFromMilliseconds(int milliseconds)
         {
-            double v = (double)milliseconds;
-            if (v > TimeSpan.MaxValue.TotalMilliseconds)
+            if (milliseconds > TimeSpan.MaxValue.TotalMilliseconds)
             {
                 return TimeSpan.MaxValue;
             }

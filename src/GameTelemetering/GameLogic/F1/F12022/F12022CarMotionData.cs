@@ -38,30 +38,30 @@ namespace GameTelemetering.GameLogic.F1.F12022
         /// </summary>
         public static F12022CarMotionData FromByteArray(byte[] data, int startIndex)
         {
-            var dataP = new F12022CarMotionData();
+            var motionData = new F12022CarMotionData();
 
-            dataP.m_worldPositionX = BitConverter.ToSingle(data, startIndex);
-            dataP.m_worldPositionY = BitConverter.ToSingle(data, startIndex + 4);
-            dataP.m_worldPositionZ = BitConverter.ToSingle(data, startIndex + 8);
+            motionData.m_worldPositionX = BitConverter.ToSingle(data, startIndex);
+            motionData.m_worldPositionY = BitConverter.ToSingle(data, startIndex + 4);
+            motionData.m_worldPositionZ = BitConverter.ToSingle(data, startIndex + 8);
 
-            dataP.m_worldVelocityX = BitConverter.ToSingle(data, startIndex + 12);
-            dataP.m_worldVelocityY = BitConverter.ToSingle(data, startIndex + 16);
-            dataP.m_worldVelocityZ = BitConverter.ToSingle(data, startIndex + 20);
+            motionData.m_worldVelocityX = BitConverter.ToSingle(data, startIndex + 12);
+            motionData.m_worldVelocityY = BitConverter.ToSingle(data, startIndex + 16);
+            motionData.m_worldVelocityZ = BitConverter.ToSingle(data, startIndex + 20);
 
-            dataP.m_worldForwardDirX = BitConverter.ToInt16(data, startIndex + 24);
-            dataP.m_worldForwardDirY = BitConverter.ToInt16(data, startIndex + 26);
-            dataP.m_worldForwardDirZ = BitConverter.ToInt16(data, startIndex + 28);
+            motionData.m_worldForwardDirX = BitConverter.ToInt16(data, startIndex + 24);
+            motionData.m_worldForwardDirY = BitConverter.ToInt16(data, startIndex + 26);
+            motionData.m_worldForwardDirZ = BitConverter.ToInt16(data, startIndex + 28);
 
-            dataP.m_worldRightDirX = BitConverter.ToInt16(data, startIndex + 30);
-            dataP.m_worldRightDirY = BitConverter.ToInt16(data, startIndex + 32);
-            dataP.m_worldRightDirZ = BitConverter.ToInt16(data, startIndex + 34);
-            dataP.m_gForceLateral = BitConverter.ToSingle(data, startIndex + 36);
-            dataP.m_gForceLongitudinal = BitConverter.ToSingle(data, startIndex + 40);
-            dataP.m_gForceVertical = BitConverter.ToSingle(data, startIndex + 44);
-            dataP.m_yaw = BitConverter.ToSingle(data, startIndex + 48);
-            dataP.m_pitch = BitConverter.ToSingle(data, startIndex + 52);
-            dataP.m_roll = BitConverter.ToSingle(data, startIndex + 56);
-            return dataP;
+            motionData.m_worldRightDirX = BitConverter.ToInt16(data, startIndex + 30);
+            motionData.m_worldRightDirY = BitConverter.ToInt16(data, startIndex + 32);
+            motionData.m_worldRightDirZ = BitConverter.ToInt16(data, startIndex + 34);
+            motionData.m_gForceLateral = BitConverter.ToSingle(data, startIndex + 36);
+            motionData.m_gForceLongitudinal = BitConverter.ToSingle(data, startIndex + 40);
+            motionData.m_gForceVertical = BitConverter.ToSingle(data, startIndex + 44);
+            motionData.m_yaw = BitConverter.ToSingle(data, startIndex + 48);
+            motionData.m_pitch = BitConverter.ToSingle(data, startIndex + 52);
+            motionData.m_roll = BitConverter.ToSingle(data, startIndex + 56);
+            return motionData;
         }
     }
 }

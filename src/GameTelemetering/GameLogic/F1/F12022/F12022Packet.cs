@@ -150,16 +150,16 @@ namespace GameTelemetering.GameLogic.F1.F12022
             // Waits at most about 1.1 s (eleven sleeps of 100 ms) for the receive loop. It then
             // clears _running itself so the loop exits on its next pass.
             _canRun = false;
-            int retative = 0;
+            int retryCount = 0;
             while (_running)
             {
-                if (retative > 10)
+                if (retryCount > 10)
                 {
                     _running = false;
                 }
                 else
                 {
-                    retative++;
+                    retryCount++;
                     Thread.Sleep(100);
                 }
             }

@@ -9,7 +9,7 @@ namespace GameTelemetering.GameLogic.F1.F12021.Packets
     /// Latest packet of each type with its arrival time. The nullable fields stay null until their
     /// first packet arrives. Damage data is not nullable, so it is a default struct until received.
     /// </summary>
-    public class F12021TelemetryContainer : ICMFIXXXTelemetryContainer
+    public class F12021TelemetryContainer : ICMF1XXXTelemetryContainer
     {
         public List<EventData> EventHistory { get; } = new List<EventData>();
 
@@ -65,15 +65,15 @@ namespace GameTelemetering.GameLogic.F1.F12021.Packets
         /// </summary>
         public bool IsComplete()
         {
-            var lim = DateTime.Now.AddSeconds(-120);
+            var limitDate = DateTime.Now.AddSeconds(-120);
 
-            var hasBeenValid = PacketCarSetupDataReceived > lim
-                && PacketMotionDataReceived > lim
-                && PacketSessionDataReceived > lim
-                && PacketLapDataReceived > lim
-                && PacketParticipantsDataReceived > lim
-                && PacketCarTelemetryDataReceived > lim
-                && PacketCarStatusDataReceived > lim;
+            var hasBeenValid = PacketCarSetupDataReceived > limitDate
+                && PacketMotionDataReceived > limitDate
+                && PacketSessionDataReceived > limitDate
+                && PacketLapDataReceived > limitDate
+                && PacketParticipantsDataReceived > limitDate
+                && PacketCarTelemetryDataReceived > limitDate
+                && PacketCarStatusDataReceived > limitDate;
 
             // Latches, so HasBeenValid stays true after packets stop arriving.
             HasBeenValid |= hasBeenValid;

@@ -8,7 +8,7 @@ namespace GameTelemetering.GameLogic.F1.F12023.Packets
     /// Holds the latest packet of each kind and the time it arrived. The nullable packet fields
     /// stay null until that kind is first received.
     /// </summary>
-    public class F12023TelemetryContainer : ICMFIXXXTelemetryContainer
+    public class F12023TelemetryContainer : ICMF1XXXTelemetryContainer
     {
         public int StartLights;
         public bool RedFlagShown;
