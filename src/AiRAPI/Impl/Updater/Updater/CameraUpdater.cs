@@ -10,7 +10,7 @@ namespace AiRAPI.Impl.Updater.Updater
 
         internal void Update(Simulation sim)
         {
-            var camMan = (CameraManager)sim.CameraManager;
+            var camMan = sim.CameraManager;
             camMan.CurrentGroupId = sim.Telemetry.CamGroupNumber;
 
             // A replay is detected when replay time trails session time by more than 1.1, e.g.
